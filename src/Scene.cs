@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.DirectX.Direct3D;
+using Font = System.Drawing.Font;
 
 namespace DemoEditor
 {
@@ -296,6 +297,7 @@ namespace DemoEditor
         private TrackBar tb;
         public TrackBar Owner
         {
+            get { return tb; }
             set { tb = value; }
         }
         

@@ -13,9 +13,9 @@ namespace DemoEditor
     public class Scene2D : Scene
     {
         private Microsoft.DirectX.Direct3D.Device device;
-        private System.Windows.Forms.TrackBar owner;
+        private TrackBar owner;
 
-        public Scene2D(Microsoft.DirectX.Direct3D.Device deviceIn, System.Windows.Forms.TrackBar owner)
+        public Scene2D(Microsoft.DirectX.Direct3D.Device deviceIn, TrackBar owner)
         {
             name = "Scene2D";
             device = deviceIn;

@@ -24,12 +24,14 @@ namespace DemoEditor
 
         public ImageList ImageList
         {
+            get { return imageList; }
             // Every assigned image list is forced to 72x72 thumbnails.
             set { imageList = value; imageList.ImageSize = new System.Drawing.Size(72, 72); }
         }
 
         public ListView ListView
         {
+            get { return listView; }
             set
             {
                 listView = value;
@@ -127,7 +129,7 @@ namespace DemoEditor
             if (!isRTS)
             {
                 str = FileSystem.getStreamForFilename("data\\" + name);
-                int offset = FileSystem.getOffsetForFilename("data\\" + name);
+                uint offset = FileSystem.getOffsetForFilename("data\\" + name);
 
                 str.Seek(0, SeekOrigin.Begin);
                 try
@@ -204,7 +206,7 @@ namespace DemoEditor
         /// Lookup first registers a size-only entry; a size mismatch deletes it and allocates a new
         /// render target.
         /// </summary>
-        public MyTexture addRTSTexture(int width, int height, string name, bool floatingPointFormat)
+        public MyTexture addRTSTexture(int width, int height, string name, bool floatingPointFormat = false)
         {
             MyTexture myTex = null;
 

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
-using Microsoft.DirectX.Direct3DX;
 
 namespace DemoEditor._3DS {
     /// <summary>

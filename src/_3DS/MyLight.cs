@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
-using Microsoft.DirectX.Direct3DX;
 using System.Drawing;
 
 namespace DemoEditor._3DS
@@ -228,7 +227,7 @@ namespace DemoEditor._3DS
         {
             if (isSpotlight)
             {
-                return Matrix.LookAtLH(position, target, new Vector3(0.0f, 1.0f, 0.0f)) * Matrix.PerspectiveFovLH(DemoEditor._3DS.Helper.degToRad(this.outer), 1.0f, 1.0f, 1000);
+                return Matrix.LookAtLH(position, target, new Vector3(0.0f, 1.0f, 0.0f)) * Matrix.PerspectiveFovLH(Helper.degToRad(this.outer), 1.0f, 1.0f, 1000);
             }
             else
             {

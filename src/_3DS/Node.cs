@@ -182,7 +182,7 @@ namespace DemoEditor._3DS {
             }
         }
 
-        public void dump() {
+        public virtual void dump() {
             Helper.verboseLine("\"" + this.name + "\"");
             if (this.parent != null) {
                 Helper.verboseLine("   parent \"" + this.parent.Name + "\"");
@@ -210,7 +210,7 @@ namespace DemoEditor._3DS {
         /// Hands position, rotation and scale back to their animation tracks. The current values
         /// stay until the next evaluation.
         /// </summary>
-        public void resetCustomAnimation() {
+        public virtual void resetCustomAnimation() {
             this.hasCustomPosition = false;
             this.hasCustomRotation = false;
             this.hasCustomScale = false;
