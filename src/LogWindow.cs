@@ -146,12 +146,13 @@ namespace DemoEditor
             }
         }
 
-        /// <summary>
-        /// Replaces the whole text rather than appending to it.
-        /// </summary>
         public void verbose(string msg)
         {
-            textBox1.Text = msg;
+            // while frozen the lines wait in the buffer that unfreezing appends
+            if (frozen)
+                backgroundTextBuffer += msg;
+            else
+                textBox1.Text += msg;
             setTitle();
         }
 
