@@ -49,7 +49,7 @@ namespace DemoEditor {
         }
 
         private void saveToFile() {
-            FileStream str = new FileStream(filename, FileMode.Create);
+            FileStream str = new FileStream(Path.Combine(Application.StartupPath, filename), FileMode.Create);
             BinaryWriter w = new BinaryWriter(str);
             w.Write(templates.Count);
 

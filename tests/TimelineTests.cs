@@ -1,0 +1,114 @@
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using Microsoft.DirectX.Direct3D;
+using Xunit;
+
+namespace DemoEditor.Tests
+{
+    public class TimelineTests
+    {
+        static Function Clear(Color c)
+        {
+            return Rig.Set(Rig.Fn("SceneHelper.clearBuffers"), 1, 1f, 2, c);
+        }
+
+        // makes a float a spline through the keys (fraction, value, ...)
+        internal static Parameter Spline(Parameter p, params float[] keys)
+        {
+            typeof(Parameter).GetField("mode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(p, Parameter.FloatMode.SPLINE);
+            for (int i = 0; i < keys.Length; i += 2)
+                p.addKey(keys[i], keys[i + 1]);
+            p.Unbound = false;
+            return p;
+        }
+
+        // a 3DS file holding only its main chunk
+        internal static void Write3DS(string name)
+        {
+            File.WriteAllBytes(Path.Combine(Rig.Dir, name), new byte[] { 0x4D, 0x4D, 6, 0, 0, 0 });
+        }
+
+        [Fact]
+        public void RenderRunsActivePartsByTrackThenStart()
+        {
+            TrackBar tb = Rig.Fresh();
+            // added out of order; the last clear shows which ran last
+            Rig.AddPart(tb, "low", 0, 1.5f, 1, Clear(Color.Blue));
+            Rig.AddPart(tb, "later", 1, 3, 0, Clear(Color.Green));
+            Rig.AddPart(tb, "first", 0, 4, 0, Clear(Color.Red));
+            // never active at 1 or 2: ends at 1, starts after 2
+            Rig.AddPart(tb, "ended", 0.5f, 0.5f, 5, Clear(Color.Yellow));
+            Rig.AddPart(tb, "future", 2.5f, 1, 5, Clear(Color.Yellow));
+            int clears = Rig.Device.ClearCount;
+            tb.render(1.0, 0.01f);
+            Assert.Equal(clears + 3, Rig.Device.ClearCount);
+            Assert.Equal(Color.Blue.ToArgb(), Rig.Device.LastClearColor.ToArgb());
+            tb.render(2.0, 0.01f);
+            Assert.Equal(clears + 5, Rig.Device.ClearCount);
+            Assert.Equal(Color.Green.ToArgb(), Rig.Device.LastClearColor.ToArgb());
+        }
+
+        [Fact]
+        public void FunctionsGetThePartFraction()
+        {
+            TrackBar tb = Rig.Fresh();
+            Function blend = Rig.Set(Rig.Fn("Scene2D.blendColor"), 1, Color.White);
+            Spline(Rig.Slot(blend, 2), 0, 0, 0.25f, 0.8f, 1, 0);
+            Rig.AddPart(tb, "p", 2, 4, 0, blend);
+            // (3 - 2) / 4 = 0.25: alpha 0.8
+            tb.render(3.0, 0.01f);
+            var v = (CustomVertex.TransformedColored[])Rig.Device.LastVertices;
+            Assert.Equal(204, Color.FromArgb(v[0].Color).A);
+        }
+
+        [Fact]
+        public void LoadScenesRunsEachLoad3DSOnceInTimelineOrder()
+        {
+            TrackBar tb = Rig.Fresh();
+            Write3DS("a.3ds");
+            Write3DS("b.3ds");
+            Rig.AddPart(tb, "b", 0, 5, 1, Rig.Set(Rig.Fn("Scene3D.load3DS"), 1, "b.3ds"));
+            Rig.AddPart(tb, "a", 1, 5, 0, Rig.Set(Rig.Fn("Scene3D.load3DS"), 1, "a.3ds"));
+            tb.loadScenes();
+            tb.loadScenes();
+            tb.render(1.5, 0.01f);
+            Assert.Equal(new[] { "SceneHelper", "a.3ds", "Scene2D", "b.3ds", "Scene3D" }, tb.Scenes.ConvertAll(s => s.Name));
+        }
+
+        [Fact]
+        public void FailingFunctionIsMarkedAndTheOthersRun()
+        {
+            TrackBar tb = Rig.Fresh();
+            // the empty Scene3D has no meshes: moveMesh throws
+            Function move = Rig.Set(Rig.Fn("Scene3D.moveMesh"), 1, "box");
+            Rig.AddPart(tb, "p", 0, 5, 0, move, Clear(Color.Red));
+            tb.render(1.0, 0.01f);
+            Assert.True(move.ShowHighlighted);
+            Assert.Equal(Color.Red.ToArgb(), Rig.Device.LastClearColor.ToArgb());
+            Rig.Slot(move, 1).Unbound = true;
+            tb.render(1.0, 0.01f);
+            Assert.False(move.ShowHighlighted);
+        }
+
+        [Fact]
+        public void TimerRunsAtSpeedAndLoopsAtTheLastPartsEnd()
+        {
+            TrackBar tb = Rig.Fresh();
+            Rig.AddPart(tb, "long", 1, 5, 1);
+            Rig.AddPart(tb, "short", 0, 3, 0);
+            Assert.Equal(6f, tb.LoopPosition);
+            tb.CurrentPosition = 1;
+            tb.Speed = 2;
+            try
+            {
+                tb.advanceTimer(0.5f);
+            }
+            finally
+            {
+                tb.Speed = 1;
+            }
+            Assert.Equal(2f, tb.CurrentPosition);
+        }
+    }
+}
