@@ -152,7 +152,7 @@ namespace DemoEditor
             if (frozen)
                 backgroundTextBuffer += msg;
             else
-                textBox1.Text += msg;
+                textBox1.AppendText(msg);
             setTitle();
         }
 
@@ -215,7 +215,7 @@ namespace DemoEditor
             if (!frozen)
             {
                 // The buffer is emptied after being appended so it is never added twice.
-                textBox1.Text += backgroundTextBuffer;
+                textBox1.AppendText(backgroundTextBuffer);
                 backgroundTextBuffer = "";
             }
         }

@@ -144,6 +144,8 @@ namespace DemoEditor
                 selected = value;
                 if (value)
                     lastSelected = this;
+                else if (lastSelected == this)
+                    lastSelected = null;
             }
         }
         #endregion
@@ -374,6 +376,8 @@ namespace DemoEditor
         //texture manager reads them from "data\" + name, so the packer adds that prefix.
         public void addUsedFiles(List<string> usedFiles)
         {
+            //the packer tells textures by the texture manager, so they must be loaded
+            syncTexture();
             if ((kind == "texture" || kind == "file") && valString != "" && !usedFiles.Contains(valString))
                 usedFiles.Add(valString);
         }

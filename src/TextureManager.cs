@@ -131,9 +131,9 @@ namespace DemoEditor
                 str = FileSystem.getStreamForFilename("data\\" + name);
                 uint offset = FileSystem.getOffsetForFilename("data\\" + name);
 
-                str.Seek(0, SeekOrigin.Begin);
                 try
                 {
+                    str.Seek(0, SeekOrigin.Begin);
                     tex.Texture = null;
                     tex.Texture = Microsoft.DirectX.Direct3D.TextureLoader.FromStream(device, str);
                 }

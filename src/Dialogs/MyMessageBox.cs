@@ -45,8 +45,9 @@ namespace DemoEditor.Dialogs
         private static void b_Click(object sender, EventArgs e)
         {
             butID = int.Parse(((Button)sender).Name);
-            // Disposing closes the modal form, which lets ShowDialog return.
-            msgBox.Dispose();
+            // Closing the modal form lets ShowDialog return (disposing it instead leaves the owner
+            // disabled under Mono).
+            msgBox.Close();
         }
     }
 }
