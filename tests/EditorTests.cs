@@ -1,0 +1,71 @@
+using System.Diagnostics;
+using System.Drawing;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace DemoEditor.Tests
+{
+    // The editor's transport: its timer plays the timeline in the preview, loops and records ticks
+    public class EditorTests
+    {
+        static ToolStripItem Tool(string text)
+        {
+            foreach (Control c in Rig.Editor.Controls)
+            {
+                if (c is ToolStrip)
+                {
+                    foreach (ToolStripItem item in ((ToolStrip)c).Items)
+                        if (item.Text == text)
+                            return item;
+                }
+            }
+            return null;
+        }
+
+        [Fact]
+        public void PlayingRendersLoopsAndRecordsTicks()
+        {
+            TrackBar tb = Rig.Fresh();
+            Rig.AddPart(tb, "p", 0, 0.4f, 0, Rig.Set(Rig.Fn("SceneHelper.clearBuffers"), 1, 1f, 2, Color.Blue));
+            int presents = Rig.Device.PresentCount;
+            ToolStripButton record = (ToolStripButton)Tool("Record ticks (Enter)");
+            record.Checked = true;
+            Tool("Play").PerformClick();
+
+            // the timer's frames for a second: the position runs up to the loop position, then starts again
+            float last = 0, highest = 0;
+            bool looped = false;
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.Elapsed.TotalSeconds < 1)
+            {
+                Application.DoEvents();
+                Thread.Sleep(5);
+                looped |= tb.CurrentPosition < last;
+                last = tb.CurrentPosition;
+                if (last > highest)
+                    highest = last;
+            }
+            // Enter while playing and recording adds a tick at the position
+            object[] key = { new Message(), Keys.Enter };
+            typeof(Form1).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Rig.Editor, key);
+            Tool("Pause").PerformClick();
+            record.Checked = false;
+
+            Assert.True(looped);
+            Assert.InRange(highest, 0.3f, 0.45f);
+            Assert.True(Rig.Device.PresentCount > presents + 10);
+            Assert.Equal(Color.Blue.ToArgb(), Rig.Device.LastClearColor.ToArgb());
+            Assert.Single(Rig.Editor.MySound.ticks);
+            Rig.Editor.MySound.ticks.Clear();
+
+            // paused, the position stays
+            float paused = tb.CurrentPosition;
+            Application.DoEvents();
+            Thread.Sleep(50);
+            Application.DoEvents();
+            Assert.Equal(paused, tb.CurrentPosition);
+        }
+    }
+}
