@@ -2,6 +2,7 @@ using System.Drawing;
 using System.IO;
 using System.Reflection;
 using Microsoft.DirectX.Direct3D;
+using System.Windows.Forms;
 using Xunit;
 
 namespace DemoEditor.Tests
@@ -109,6 +110,50 @@ namespace DemoEditor.Tests
                 tb.Speed = 1;
             }
             Assert.Equal(2f, tb.CurrentPosition);
+        }
+
+        // the control's mouse and keys as the user works them
+        static void Mouse(TrackBar tb, string what, MouseButtons button, float x, float y)
+        {
+            typeof(Control).GetMethod("OnMouse" + what, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(tb, new object[] { new MouseEventArgs(button, 1, (int)x, (int)y, 0) });
+        }
+
+        [Fact]
+        public void MouseMovesResizesAndSnapsPartsAndDeleteRemovesThem()
+        {
+            TrackBar tb = Rig.Fresh();
+            tb.Zoom = 50;
+            Part a = Rig.AddPart(tb, "a", 0, 2, 0);
+            Part b = Rig.AddPart(tb, "b", 8, 1, 1);
+            Rig.Editor.MySound.ticks.Add(5);
+            tb.Refresh();
+            float header = Configuration.heightPositionBar + Configuration.partTopSpace + 5;
+
+            // a click in the position bar sets the position
+            Mouse(tb, "Down", MouseButtons.Left, 75, 2);
+            Mouse(tb, "Up", MouseButtons.Left, 75, 2);
+            Assert.Equal(1.5f, tb.CurrentPosition, 3);
+
+            // dragging the header by 2.9 s: the end lands near the tick and snaps to it; to track 1
+            Mouse(tb, "Down", MouseButtons.Left, 50, header);
+            Mouse(tb, "Move", MouseButtons.Left, 50 + 2.9f * 50, header + Configuration.trackHeight);
+            Mouse(tb, "Up", MouseButtons.Left, 50 + 2.9f * 50, header + Configuration.trackHeight);
+            Assert.Equal(3f, a.Start, 3);
+            Assert.Equal(1, a.Track);
+            Assert.Same(a, tb.SelectedPart);
+
+            // dragging the right edge near the other part's start snaps the end to it
+            tb.Refresh();
+            Mouse(tb, "Down", MouseButtons.Left, 5 * 50, header + Configuration.trackHeight);
+            Mouse(tb, "Move", MouseButtons.Left, 7.9f * 50, header + Configuration.trackHeight);
+            Mouse(tb, "Up", MouseButtons.Left, 7.9f * 50, header + Configuration.trackHeight);
+            Assert.Equal(5f, a.Length, 3);
+
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(tb, new object[] { new KeyEventArgs(Keys.Delete) });
+            Assert.Equal(new[] { b }, tb.Parts);
+            Rig.Editor.MySound.ticks.Clear();
         }
     }
 }
