@@ -67,6 +67,27 @@ namespace DemoEditor.Tests
         }
 
         [Fact]
+        public void SplineKeysAreAddedDraggedAndRemovedWithTheMouse()
+        {
+            TrackBar tb = Rig.Fresh();
+            Parameter p = Hlsl(Rig.AddPart(tb, "p", 0, 4, 0), 0);
+            Spline(p, 0, 0, 1, 1);
+            float h = p.render(Graphics.FromImage(new Bitmap(200, 100)), 0, 0, 200, true);
+            float middle = h / 2;
+
+            // a click away from the keys adds one there: the curve now goes through 0.5 at the middle
+            p.click(100, middle, Point.Empty, MouseButtons.Left, Keys.None);
+            Assert.Equal(0.5f, p.getFloatValue(0.5f, 0), 1);
+            // dragging it down to the bottom pulls the curve there
+            p.moveInsidePart(100, middle);
+            p.moveInsidePartMovement(100, h);
+            Assert.Equal(0f, p.getFloatValue(0.5f, 0), 1);
+            // a right click on the key removes it: the straight line between the ends again
+            p.click(100, h - 2, Point.Empty, MouseButtons.Right, Keys.None);
+            Assert.Equal(0.5f, p.getFloatValue(0.5f, 0), 2);
+        }
+
+        [Fact]
         public void SoundLevelsFollowTheEditorsMusic()
         {
             Rig.WriteWav("ptone.wav", 3, 1000, 0.8f);
