@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using Mode = DemoEditor.Parameter.FloatMode;
@@ -31,15 +30,6 @@ namespace DemoEditor.Tests
             return new[] { e.GetValueFloatArray("v0", 1)[0], e.GetValueFloatArray("v1", 1)[0], e.GetValueFloatArray("v2", 1)[0] };
         }
 
-        // spline mode as the float menu sets it, then the keys (frame, value, ...)
-        static void Spline(Parameter p, params float[] keys)
-        {
-            typeof(Parameter).GetMethod("setMode", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(p, new object[] { Mode.SPLINE, Point.Empty });
-            for (int i = 0; i < keys.Length; i += 2)
-                p.addKey(keys[i], keys[i + 1]);
-        }
-
         static byte[] Save(Parameter p)
         {
             MemoryStream m = new MemoryStream();
@@ -54,7 +44,7 @@ namespace DemoEditor.Tests
             Part part = Rig.AddPart(tb, "p", 2, 4, 0);
             Hlsl(part, 0).ValFloat = 0.25f;
             Parameter s = Hlsl(part, 1);
-            Spline(s, 0, 0.1f, 0.5f, 0.9f, 1, 0.3f);
+            TimelineTests.Spline(s, 0, 0.1f, 0.5f, 0.9f, 1, 0.3f);
             Hlsl(part, 2).ReferencedParam = s;
             // 3 s is fraction 0.25 of the part
             float[] v = Run(tb, 3, 0.01f);
@@ -71,7 +61,7 @@ namespace DemoEditor.Tests
         {
             TrackBar tb = Rig.Fresh();
             Parameter p = Hlsl(Rig.AddPart(tb, "p", 0, 4, 0), 0);
-            Spline(p, 0, 0, 1, 1);
+            TimelineTests.Spline(p, 0, 0, 1, 1);
             float h = p.render(Graphics.FromImage(new Bitmap(200, 100)), 0, 0, 200, true);
             float middle = h / 2;
 
