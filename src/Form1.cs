@@ -125,7 +125,7 @@ namespace DemoEditor
         /// <summary>
         /// Project layout: music file name, the music's ticks, then the timeline.
         /// </summary>
-        public static void openProject(string file, TrackBar tb, List<Function> library, ref string musicFile)
+        public static bool openProject(string file, TrackBar tb, List<Function> library, ref string musicFile)
         {
             if (library.Count == 0)
             {
@@ -135,7 +135,7 @@ namespace DemoEditor
             if (str == null)
             {
                 Helper.verboseLine("Project " + file + " not found");
-                return;
+                return false;
             }
             Helper.verboseLine("Loading project " + file);
             BinaryReader br = new BinaryReader(str);
@@ -151,6 +151,7 @@ namespace DemoEditor
             br.Close();
             tb.setParamReferences();
             tb.loadScenes();
+            return true;
         }
 
         public static void saveProject(string file, TrackBar tb, string musicFile)
@@ -191,13 +192,15 @@ namespace DemoEditor
             tb.addUsedFiles(usedFiles);
             foreach (string name in usedFiles)
             {
-                // textures are read from the data folder, other files as their parameter names them
+                // other files are read as their parameter names them, textures from the data folder
                 string packedName = name;
-                if (Helper.textureManager.findTextureByName(name) != null)
+                Stream str = FileSystem.getStreamForFilename(name);
+                if (str == null)
                 {
                     packedName = "data\\" + name;
+                    str = FileSystem.getStreamForFilename(packedName);
                 }
-                addPackedFile(names, data, packedName, FileSystem.getStreamForFilename(packedName));
+                addPackedFile(names, data, packedName, str);
             }
 
             BinaryWriter bw = new BinaryWriter(new FileStream(target, FileMode.Create));
@@ -350,9 +353,8 @@ namespace DemoEditor
             }
             resetSound();
             trackBar.clear();
-            projectFile = dlg.FileName;
-            // FileSystem reads relative to the exe
-            openProject(Helper.getProjectLocalPath(projectFile), trackBar, library, ref musicFile);
+            // FileSystem reads relative to the exe; a project that did not open is not saved over
+            projectFile = openProject(Helper.getProjectLocalPath(dlg.FileName), trackBar, library, ref musicFile) ? dlg.FileName : null;
             loadMusic(musicFile);
             toStart();
             updateTitle();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 
 namespace DemoEditor
@@ -81,9 +80,9 @@ namespace DemoEditor
             {
                 case "float":
                     float value = 0, min = 0, max = 1;
-                    if (t.Length > 2 && !parseFloat(t[2], out value))
+                    if (t.Length > 2 && !Helper.parseFloat(t[2], out value))
                         return null;
-                    if (t.Length > 4 && (!parseFloat(t[3], out min) || !parseFloat(t[4], out max)))
+                    if (t.Length > 4 && (!Helper.parseFloat(t[3], out min) || !Helper.parseFloat(t[4], out max)))
                         return null;
                     p = new Parameter(t[0], value);
                     p.Min = min;
@@ -111,11 +110,6 @@ namespace DemoEditor
             }
             p.Unbound = startsUnbound;
             return p;
-        }
-
-        private static bool parseFloat(string s, out float f)
-        {
-            return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f);
         }
     }
 }

@@ -150,8 +150,7 @@ namespace DemoEditor {
                 sw.Flush();
                 sw.Close();
                 fs.Close(); 
-                // Lines logged while closing (the MIDI finalizer) would reach a window that is gone.
-                if (Form1.LogWindow != null && !Helper.IsClosing) {
+                if (Form1.LogWindow != null) {
                     Form1.LogWindow.verbose(msg);
                 }
                 // Only a message ending in CRLF makes the next message start a new timestamped

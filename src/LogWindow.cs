@@ -148,6 +148,21 @@ namespace DemoEditor
 
         public void verbose(string msg)
         {
+            // lines from other threads (MIDI, finalizers) go to the window's own thread
+            if (IsDisposed)
+                return;
+            if (InvokeRequired)
+            {
+                try
+                {
+                    BeginInvoke(new Action<string>(verbose), msg);
+                }
+                catch (InvalidOperationException)
+                {
+                    // the window closed in between
+                }
+                return;
+            }
             // while frozen the lines wait in the buffer that unfreezing appends
             if (frozen)
                 backgroundTextBuffer += msg;

@@ -42,12 +42,12 @@ namespace DemoEditor
         //the sound functions carry from frame to frame
         private int soundLeft = 0, soundRight = 10;
         private float soundBottom = 0, soundTop = 1, threshold = 0.5f, fallTime = 0.5f, soundState;
+        private float soundTime = float.NaN, soundLevel;
 
         //links
         private int id = -1;
         private Parameter referencedParam;
         private int referencedParamID = -1;
-        private bool evaluating;
 
         //owners
         private TrackBar owner;
@@ -89,8 +89,7 @@ namespace DemoEditor
         }
 
         #region properties
-        public string Name { get { return name; } set { name = value; } }
-        public string Kind { get { return kind; } set { kind = value; } }
+        public string Name { get { return name; } }
         public string Hint { get { return hint; } set { hint = value; } }
         public float Min { get { return min; } set { min = value; } }
         public float Max { get { return max; } set { max = value; } }
@@ -102,7 +101,7 @@ namespace DemoEditor
         public Color Color { get { return color; } set { color = value; } }
         public FloatMode Mode { get { return mode; } }
         public int MidiChannelBound { get { return midiChannel; } set { midiChannel = value; } }
-        public int ID { get { return id; } set { id = value; } }
+        public int ID { get { return id; } }
         public Scene Scene { get { return scene; } set { scene = value; } }
         public Function OwnerFunction { get { return ownerFunction; } set { ownerFunction = value; } }
 
@@ -121,7 +120,6 @@ namespace DemoEditor
         public int ReferencedParamID
         {
             get { return (referencedParam != null) ? referencedParam.ID : referencedParamID; }
-            set { referencedParamID = value; }
         }
 
         //the timeline; parameters added to a function reach it through their function
@@ -165,19 +163,9 @@ namespace DemoEditor
         //the float value at the given part fraction
         public float getFloatValue(float time, float deltaTime)
         {
-            //a link hands over the referenced parameter's value; the flag ends reference cycles
-            if (referencedParam != null && !evaluating)
-            {
-                evaluating = true;
-                try
-                {
-                    return referencedParam.getFloatValue(time, deltaTime);
-                }
-                finally
-                {
-                    evaluating = false;
-                }
-            }
+            //a link hands over the referenced parameter's value (canLinkTo keeps links from cycling)
+            if (referencedParam != null)
+                return referencedParam.getFloatValue(time, deltaTime);
             switch (mode)
             {
                 case FloatMode.SPLINE:
@@ -187,7 +175,13 @@ namespace DemoEditor
                 case FloatMode.AVERAGE:
                 case FloatMode.TRIGGERED:
                 case FloatMode.FILTERED:
-                    return min + getSoundLevel(deltaTime) * (max - min);
+                    //the level state moves once a frame, however often the scene reads the value
+                    if (time != soundTime)
+                    {
+                        soundTime = time;
+                        soundLevel = getSoundLevel(deltaTime);
+                    }
+                    return min + soundLevel * (max - min);
             }
             return valFloat;
         }
@@ -292,8 +286,8 @@ namespace DemoEditor
             Parameter p = (Parameter)MemberwiseClone();
             p.frames = new List<float>(frames);
             p.values = new List<float>(values);
-            p.evaluating = false;
             p.dragKey = -1;
+            p.selected = false;
             //the clone holds its own reference on the texture
             if (p.texture != null)
                 p.texture.incRefCount();
@@ -376,8 +370,6 @@ namespace DemoEditor
         //texture manager reads them from "data\" + name, so the packer adds that prefix.
         public void addUsedFiles(List<string> usedFiles)
         {
-            //the packer tells textures by the texture manager, so they must be loaded
-            syncTexture();
             if ((kind == "texture" || kind == "file") && valString != "" && !usedFiles.Contains(valString))
                 usedFiles.Add(valString);
         }
@@ -615,10 +607,9 @@ namespace DemoEditor
                     {
                         if (!hidden)
                         {
-                            //drag the key under the mouse, else add one there
-                            dragKey = getKeyAt(x, y);
-                            if (dragKey < 0)
-                                dragKey = addKey(xToFrame(x), yToValue(y));
+                            //add a key unless there is one (moveInsidePart then drags it)
+                            if (getKeyAt(x, y) < 0)
+                                addKey(xToFrame(x), yToValue(y));
                             unbound = false;
                         }
                     }
@@ -666,9 +657,6 @@ namespace DemoEditor
                 case "mesh":
                 case "light":
                 case "camera":
-                    //the scene slot may have changed since the function last set the scenes
-                    if (ownerFunction != null && ownerFunction.Owner != null)
-                        ownerFunction.setSceneForParameters();
                     Scene3D s3d = scene as Scene3D;
                     Dictionary<int, string> names = new Dictionary<int, string>();
                     if (s3d != null)
@@ -779,8 +767,7 @@ namespace DemoEditor
         {
             if (target == null || target.getSuperType() != (int)SuperType.FLOAT)
                 return false;
-            int depth = 0;
-            for (Parameter p = target; p != null && depth < 100; p = p.referencedParam, depth++)
+            for (Parameter p = target; p != null; p = p.referencedParam)
                 if (p == this)
                     return false;
             return true;

@@ -302,17 +302,6 @@ namespace DemoEditor
             return null;
         }
 
-        public Parameter getParameterForMidiChannel(int channel)
-        {
-            foreach (Function f in functions)
-            {
-                Parameter par = f.getParameterForMidiChannel(channel);
-                if (par != null)
-                    return par;
-            }
-            return null;
-        }
-
         public void promoteMIDIValue(int channel, float value)
         {
             foreach (Function f in functions)

@@ -494,19 +494,20 @@ namespace DemoEditor
             if ((s == null) || (s.GetType().Name != "Scene3D"))
                 return;
 
-            // Dynamic parameters from an earlier mesh are removed before the current mesh's HLSL
-            // parameters are added. Without this, every click would append another copy of them.
-            parameters.RemoveAll(isParameterDynamic);
-            
             //2. name of the mesh
             _3DS.MyMesh m = ((Scene3D)s).getMeshByName((string)parameters[1].ValString);
+            List<Parameter> hlslParameters = (m != null) ? m.getHLSLParameters() : null;
+            // Dynamic parameters the current mesh's effect no longer has are removed; the ones it
+            // still has stay, with their values, and only new ones are added.
+            parameters.RemoveAll(p => p.Dynamic && (hlslParameters == null || !hlslParameters.Exists(h => h.Name == p.Name)));
             if (m != null)
             {
-                List<Parameter> hlslParameters = m.getHLSLParameters();
                 if (hlslParameters != null)
                 {
                     foreach(Parameter par in hlslParameters)
                     {
+                        if (parameters.Exists(p => p.Dynamic && p.Name == par.Name))
+                            continue;
                         // The mesh's parameter objects are added directly rather than cloned, so
                         // they take this function and trackbar as owners.
                         par.OwnerFunction = this;
@@ -532,14 +533,14 @@ namespace DemoEditor
                         return;
                     }
 
+                //set the scene for all parameters to this scene
+                setSceneForParameters();
                 //test the parameters
                 foreach (Parameter par in parameters)
                     if (par.inside(x, y))
                     {
                         par.click(x, y, screenCord, buttons, modifiers);
                     }
-                //set the scene for all parameters to this scene
-                setSceneForParameters();
                 //dynamic parameters are not pulled with setParameters... do that here
                 if (name == "changeMeshParams")
                     showDynamicParameters();

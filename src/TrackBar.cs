@@ -248,8 +248,6 @@ namespace DemoEditor
         //whole-timeline operations
         public Parameter getParameterForID(int id)
         {
-            if (id < 0)
-                return null;
             foreach (Part p in parts)
             {
                 Parameter par = p.getParameterForID(id);
@@ -536,6 +534,7 @@ namespace DemoEditor
             if (p == null)
             {
                 SelectedPart = null;
+                deselectAll();
                 return;
             }
             if (e.Button == MouseButtons.Middle)

@@ -105,7 +105,8 @@ namespace DemoEditor.Tests
                 music.start();
                 music.syncToTime(1);
                 music.getSpectrum();
-                v = Run(tb, 1, 0.1f);
+                // the next frame, 0.1 s later
+                v = Run(tb, 1.1, 0.1f);
                 Assert.Equal(10, v[0], 3);
                 Assert.Equal(18, v[1], 3);
                 Assert.Equal(10 + 0.9f * level, v[2], 3);

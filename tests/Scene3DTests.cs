@@ -175,15 +175,20 @@ namespace DemoEditor.Tests
             Function cmp = F("changeMeshParams", 1, "ball");
             Scene3D s = Load(F("changeMesh", 1, "ball", 2, "cmp.fx"), cmp, F("render", 1, "cam"));
             Render(0.5);
-            // what a click on the function adds: the effect's "single" and "color" parameters, unbound
+            // a click on the function (below its parameters) adds the effect's "single" and "color"
+            // parameters, unbound; a later click keeps them with their values
             MyMesh ball = s.getMeshByName("ball");
-            List<Parameter> dyn = ball.getHLSLParameters();
+            cmp.render(Graphics.FromImage(new Bitmap(300, 300)), 0, 0, 300, true);
+            cmp.click(10, 1000, Point.Empty, System.Windows.Forms.MouseButtons.Left, System.Windows.Forms.Keys.None);
+            Parameter[] dyn = { Rig.Slot(cmp, 2), Rig.Slot(cmp, 3) };
             Assert.Equal(new[] { "amount", "tint" }, dyn.Select(p => p.Name));
-            foreach (Parameter p in dyn)
-                cmp.addParameter(p);
+            Assert.True(dyn[0].Dynamic && dyn[0].Unbound);
             dyn[0].ValFloat = 0.75f;
             dyn[0].Unbound = false;
             dyn[1].Color = Color.Blue;
+            cmp.click(10, 1000, Point.Empty, System.Windows.Forms.MouseButtons.Left, System.Windows.Forms.Keys.None);
+            Assert.Same(dyn[0], Rig.Slot(cmp, 2));
+            Assert.Null(Rig.Slot(cmp, 4));
             Render(0.5);
             Assert.Equal(new[] { dyn[0] }, ball.OverloadedParameters);
             // the mesh draws with it; the unbound one keeps the effect's value

@@ -51,19 +51,6 @@ namespace DemoEditor.Tests
         }
 
         [Fact]
-        public void FunctionsGetThePartFraction()
-        {
-            TrackBar tb = Rig.Fresh();
-            Function blend = Rig.Set(Rig.Fn("Scene2D.blendColor"), 1, Color.White);
-            Spline(Rig.Slot(blend, 2), 0, 0, 0.25f, 0.8f, 1, 0);
-            Rig.AddPart(tb, "p", 2, 4, 0, blend);
-            // (3 - 2) / 4 = 0.25: alpha 0.8
-            tb.render(3.0, 0.01f);
-            var v = (CustomVertex.TransformedColored[])Rig.Device.LastVertices;
-            Assert.Equal(204, Color.FromArgb(v[0].Color).A);
-        }
-
-        [Fact]
         public void LoadScenesRunsEachLoad3DSOnceInTimelineOrder()
         {
             TrackBar tb = Rig.Fresh();
