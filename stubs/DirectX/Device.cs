@@ -15,14 +15,12 @@ namespace Microsoft.DirectX.Direct3D
         // Components 0..255, as System.Drawing.Color has them.
         public ColorValue(int r, int g, int b) : this(r, g, b, 255) { }
         public ColorValue(int r, int g, int b, int a) : this(r / 255f, g / 255f, b / 255f, a / 255f) { }
-        public override string ToString() { return Red + " " + Green + " " + Blue + " " + Alpha; }
     }
 
     public struct Viewport
     {
         public int X, Y, Width, Height;
         public float MinZ, MaxZ;
-        public override string ToString() { return X + " " + Y + " " + Width + "x" + Height + " z " + MinZ + ".." + MaxZ; }
     }
 
     public struct Material
@@ -96,7 +94,6 @@ namespace Microsoft.DirectX.Direct3D
                 return items[index];
             }
         }
-        public int Count { get { return items.Count; } }
     }
 
     public class PixelShaderCaps
@@ -163,14 +160,11 @@ namespace Microsoft.DirectX.Direct3D
         public VertexFormats VertexFormat { get; set; }
         public IndexBuffer Indices { get; set; }
         public VertexBuffer StreamSource { get; private set; }
-        public int StreamOffset { get; private set; }
         public bool InScene { get; private set; }
-        public bool Disposed { get; private set; }
 
         // What was drawn, cleared and presented, for reading back.
         public int DrawCount { get; private set; }
         public PrimitiveType LastPrimitiveType { get; private set; }
-        public int LastPrimitiveCount { get; private set; }
         public Array LastVertices { get; private set; }
         public int ClearCount { get; private set; }
         public ClearFlags LastClearFlags { get; private set; }
@@ -244,7 +238,6 @@ namespace Microsoft.DirectX.Direct3D
         public void SetStreamSource(int streamNumber, VertexBuffer streamData, int offsetInBytes)
         {
             StreamSource = streamData;
-            StreamOffset = offsetInBytes;
         }
 
         public void Clear(ClearFlags flags, Color color, float zdepth, int stencil)
@@ -275,7 +268,6 @@ namespace Microsoft.DirectX.Direct3D
         {
             DrawCount++;
             LastPrimitiveType = type;
-            LastPrimitiveCount = count;
             LastVertices = vertices;
         }
 
@@ -308,7 +300,7 @@ namespace Microsoft.DirectX.Direct3D
             return true;
         }
 
-        public void Dispose() { Disposed = true; }
+        public void Dispose() { }
     }
 
     public static class Manager

@@ -29,16 +29,15 @@ namespace Microsoft.DirectX.Direct3D
 
     public struct EffectDescription
     {
-        public int Parameters, Techniques;
+        public int Parameters;
     }
 
-    public class Effect : IDisposable
+    public class Effect
     {
         private class Param
         {
             public ParameterDescription Desc;
             public float[] Values;
-            public BaseTexture Texture;
         }
 
         private List<Param> parameters = new List<Param>();
@@ -169,7 +168,7 @@ namespace Microsoft.DirectX.Direct3D
 
         public EffectDescription Description
         {
-            get { return new EffectDescription { Parameters = parameters.Count, Techniques = techniques.Count }; }
+            get { return new EffectDescription { Parameters = parameters.Count }; }
         }
 
         // parent is for nested parameters, which this stand-in has none of.
@@ -197,8 +196,6 @@ namespace Microsoft.DirectX.Direct3D
             return v;
         }
 
-        public BaseTexture GetValueTexture(EffectHandle parameter) { return find(parameter).Texture; }
-
         private void set(EffectHandle parameter, params float[] v)
         {
             float[] values = find(parameter).Values;
@@ -209,7 +206,7 @@ namespace Microsoft.DirectX.Direct3D
         public void SetValue(EffectHandle parameter, Vector4 value) { set(parameter, value.X, value.Y, value.Z, value.W); }
         public void SetValue(EffectHandle parameter, ColorValue value) { set(parameter, value.Red, value.Green, value.Blue, value.Alpha); }
         public void SetValue(EffectHandle parameter, Matrix value) { set(parameter, value.ToArray()); }
-        public void SetValue(EffectHandle parameter, BaseTexture value) { find(parameter).Texture = value; }
+        public void SetValue(EffectHandle parameter, BaseTexture value) { find(parameter); }
 
         // An unknown technique throws, as Direct3D refuses it.
         public EffectHandle Technique
@@ -224,18 +221,10 @@ namespace Microsoft.DirectX.Direct3D
             }
         }
 
-        public int CurrentPass { get; private set; } = -1;
-        public bool Active { get; private set; }
-
         // Returns the number of passes of the current technique.
-        public int Begin(FX flags)
-        {
-            Active = true;
-            return techniques[technique].Value;
-        }
-        public void BeginPass(int pass) { CurrentPass = pass; }
-        public void EndPass() { CurrentPass = -1; }
-        public void End() { Active = false; }
-        public void Dispose() { }
+        public int Begin(FX flags) { return techniques[technique].Value; }
+        public void BeginPass(int pass) { }
+        public void EndPass() { }
+        public void End() { }
     }
 }

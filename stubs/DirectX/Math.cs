@@ -8,7 +8,6 @@ namespace Microsoft.DirectX
     {
         public float X, Y;
         public Vector2(float x, float y) { X = x; Y = y; }
-        public override string ToString() { return X + " " + Y; }
     }
 
     public struct Vector3
@@ -43,7 +42,6 @@ namespace Microsoft.DirectX
     {
         public float X, Y, Z, W;
         public Vector4(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
-        public override string ToString() { return X + " " + Y + " " + Z + " " + W; }
     }
 
     public struct Quaternion
@@ -65,7 +63,6 @@ namespace Microsoft.DirectX
             float l = (float)Math.Sqrt(X * X + Y * Y + Z * Z + W * W);
             if (l > 0) { X /= l; Y /= l; Z /= l; W /= l; }
         }
-        public override string ToString() { return X + " " + Y + " " + Z + " " + W; }
     }
 
     public struct Matrix
@@ -133,18 +130,16 @@ namespace Microsoft.DirectX
             this = fromArray(s);
         }
 
-        public static Matrix Translation(Vector3 v) { return Translation(v.X, v.Y, v.Z); }
-        public static Matrix Translation(float x, float y, float z)
+        public static Matrix Translation(Vector3 v)
         {
             Matrix m = Identity;
-            m.M41 = x; m.M42 = y; m.M43 = z;
+            m.M41 = v.X; m.M42 = v.Y; m.M43 = v.Z;
             return m;
         }
-        public static Matrix Scaling(Vector3 v) { return Scaling(v.X, v.Y, v.Z); }
-        public static Matrix Scaling(float x, float y, float z)
+        public static Matrix Scaling(Vector3 v)
         {
             Matrix m = Identity;
-            m.M11 = x; m.M22 = y; m.M33 = z;
+            m.M11 = v.X; m.M22 = v.Y; m.M33 = v.Z;
             return m;
         }
 
@@ -185,8 +180,6 @@ namespace Microsoft.DirectX
             m.M43 = -znear * zfar / (zfar - znear);
             return m;
         }
-
-        public override string ToString() { return string.Join(" ", toArray()); }
     }
 
     public class DirectXException : ApplicationException

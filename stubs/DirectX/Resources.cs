@@ -37,30 +37,22 @@ namespace Microsoft.DirectX.Direct3D
         public void Dispose() { }
     }
 
-    public abstract class BaseTexture : IDisposable
+    public abstract class BaseTexture
     {
-        public bool Disposed { get; private set; }
-        public void Dispose() { Disposed = true; }
     }
 
+    // Only the top level is kept, whatever numLevels asks for.
     public class Texture : BaseTexture
     {
-        private Surface[] levels;
+        private Surface surface;
 
-        // numLevels 0 makes the whole mip chain down to 1x1.
         public Texture(Device device, int width, int height, int numLevels, Usage usage, Format format, Pool pool)
         {
             if (width < 1 || height < 1)
                 throw new DirectXException("Invalid texture size", (int)ResultCode.InvalidCall);
-            int n = 1;
-            while (numLevels == 0 && (width >> n > 0 || height >> n > 0)) n++;
-            levels = new Surface[numLevels == 0 ? n : numLevels];
-            for (int i = 0; i < levels.Length; i++)
-                levels[i] = new Surface(Math.Max(1, width >> i), Math.Max(1, height >> i), format, usage, pool, MultiSampleType.None);
+            surface = new Surface(width, height, format, usage, pool, MultiSampleType.None);
         }
-        public int LevelCount { get { return levels.Length; } }
-        public Surface GetSurfaceLevel(int level) { return levels[level]; }
-        public SurfaceDescription GetLevelDescription(int level) { return levels[level].Description; }
+        public Surface GetSurfaceLevel(int level) { return surface; }
     }
 
     public static class TextureLoader
@@ -86,14 +78,7 @@ namespace Microsoft.DirectX.Direct3D
         public RenderToSurface(Device device, int width, int height, Format format, bool depthStencil, DepthFormat depthStencilFormat)
         {
             this.device = device;
-            Description = new SurfaceDescription { Width = width, Height = height, Format = format, Usage = Usage.RenderTarget };
-            DepthStencil = depthStencil;
-            DepthStencilFormat = depthStencilFormat;
         }
-        public SurfaceDescription Description { get; private set; }
-        public bool DepthStencil { get; private set; }
-        public DepthFormat DepthStencilFormat { get; private set; }
-        public bool InScene { get; private set; }
 
         public void BeginScene(Surface surface, Viewport viewport)
         {
@@ -101,16 +86,12 @@ namespace Microsoft.DirectX.Direct3D
             oldViewport = device.Viewport;
             device.SetRenderTarget(0, surface);
             device.Viewport = viewport;
-            InScene = true;
         }
 
         public void EndScene(Filter mipFilter)
         {
-            if (!InScene)
-                return;
             device.SetRenderTarget(0, oldTarget);
             device.Viewport = oldViewport;
-            InScene = false;
         }
 
         public void Dispose() { }
@@ -118,7 +99,7 @@ namespace Microsoft.DirectX.Direct3D
 
     // Lock gives a copy of the data as an array of the element type and length the buffer was
     // made with; Unlock keeps what was written into it.
-    public abstract class GraphicsBuffer : IDisposable
+    public abstract class GraphicsBuffer
     {
         private Array locked;
         protected GraphicsBuffer(Type elementType, int count) { Data = Array.CreateInstance(elementType, count); }
@@ -134,17 +115,12 @@ namespace Microsoft.DirectX.Direct3D
                 Data = locked;
             locked = null;
         }
-        public void Dispose() { }
     }
 
     public class VertexBuffer : GraphicsBuffer
     {
         public VertexBuffer(Type typeVertexType, int numVerts, Device device, Usage usage, VertexFormats vertexFormat, Pool pool)
-            : base(typeVertexType, numVerts)
-        {
-            VertexFormat = vertexFormat;
-        }
-        public VertexFormats VertexFormat { get; private set; }
+            : base(typeVertexType, numVerts) { }
     }
 
     public class IndexBuffer : GraphicsBuffer
@@ -164,7 +140,6 @@ namespace Microsoft.DirectX.Direct3D
 
         public struct TransformedColored
         {
-            public const VertexFormats Format = VertexFormats.Transformed | VertexFormats.Diffuse;
             public float X, Y, Z, Rhw;
             public int Color;
             public TransformedColored(float xvalue, float yvalue, float zvalue, float rhwvalue, int c)
@@ -175,7 +150,6 @@ namespace Microsoft.DirectX.Direct3D
 
         public struct TransformedColoredTextured
         {
-            public const VertexFormats Format = VertexFormats.Transformed | VertexFormats.Diffuse | VertexFormats.Texture1;
             public float X, Y, Z, Rhw;
             public int Color;
             public float Tu, Tv;
@@ -186,23 +160,16 @@ namespace Microsoft.DirectX.Direct3D
         }
     }
 
-    // Draws nothing; keeps the last text (and where and in which colour) for reading back.
-    public class Font : IDisposable
+    // Draws nothing.
+    public class Font
     {
         public Font(Device device, System.Drawing.Font font) { Description = font; }
         public System.Drawing.Font Description { get; private set; }
-        public string LastText { get; private set; }
-        public Point LastPosition { get; private set; }
-        public Color LastColor { get; private set; }
 
         // sprite stands for a D3DX sprite; the project passes null.
         public int DrawText(object sprite, string text, Point pos, Color color)
         {
-            LastText = text;
-            LastPosition = pos;
-            LastColor = color;
             return Description.Height;
         }
-        public void Dispose() { }
     }
 }

@@ -9,7 +9,6 @@ namespace FMOD
     {
         internal float[] samples; // mono mix, -1..1
         internal int rate;
-        internal int blockAlign;
 
         internal double LengthMs { get { return samples.Length * 1000.0 / rate; } }
 
@@ -43,14 +42,14 @@ namespace FMOD
             if (format != 1 || (channels != 1 && channels != 2) || (bits != 8 && bits != 16) || rate <= 0 || dataPos < 0) return RESULT.ERR_FORMAT;
             Sound s = new Sound();
             s.rate = rate;
-            s.blockAlign = channels * bits / 8;
-            s.samples = new float[dataLen / s.blockAlign];
+            int blockAlign = channels * bits / 8;
+            s.samples = new float[dataLen / blockAlign];
             for (int i = 0; i < s.samples.Length; i++)
             {
                 float sum = 0;
                 for (int c = 0; c < channels; c++)
                 {
-                    int o = dataPos + i * s.blockAlign + c * bits / 8;
+                    int o = dataPos + i * blockAlign + c * bits / 8;
                     sum += bits == 8 ? (d[o] - 128) / 128f : BitConverter.ToInt16(d, o) / 32768f;
                 }
                 s.samples[i] = sum / channels;
@@ -61,13 +60,7 @@ namespace FMOD
 
         public RESULT getLength(ref uint length, TIMEUNIT lengthtype)
         {
-            switch (lengthtype)
-            {
-                case TIMEUNIT.MS: length = (uint)LengthMs; break;
-                case TIMEUNIT.PCM: length = (uint)samples.Length; break;
-                case TIMEUNIT.PCMBYTES: length = (uint)(samples.Length * blockAlign); break;
-                default: return RESULT.ERR_INVALID_PARAM;
-            }
+            length = (uint)LengthMs;
             return RESULT.OK;
         }
 
@@ -134,30 +127,15 @@ namespace FMOD
         public RESULT getPosition(ref uint position, TIMEUNIT postype)
         {
             if (Stopped) return RESULT.ERR_INVALID_HANDLE;
-            double ms = PositionMs;
-            switch (postype)
-            {
-                case TIMEUNIT.MS: position = (uint)ms; break;
-                case TIMEUNIT.PCM: position = (uint)(ms * sound.rate / 1000); break;
-                case TIMEUNIT.PCMBYTES: position = (uint)(ms * sound.rate / 1000) * (uint)sound.blockAlign; break;
-                default: return RESULT.ERR_INVALID_PARAM;
-            }
+            position = (uint)PositionMs;
             return RESULT.OK;
         }
 
         public RESULT setPosition(uint position, TIMEUNIT postype)
         {
             if (Stopped) return RESULT.ERR_INVALID_HANDLE;
-            double ms;
-            switch (postype)
-            {
-                case TIMEUNIT.MS: ms = position; break;
-                case TIMEUNIT.PCM: ms = position * 1000.0 / sound.rate; break;
-                case TIMEUNIT.PCMBYTES: ms = position / sound.blockAlign * 1000.0 / sound.rate; break;
-                default: return RESULT.ERR_INVALID_PARAM;
-            }
-            if (ms > sound.LengthMs) return RESULT.ERR_INVALID_POSITION;
-            restart(ms);
+            if (position > sound.LengthMs) return RESULT.ERR_INVALID_POSITION;
+            restart(position);
             return RESULT.OK;
         }
 

@@ -94,19 +94,10 @@ namespace FMOD
             int n = numvalues * 2;
             float[] x = mix(n);
             double[] re = new double[n], im = new double[n];
-            double sum = 0, a = 2 * Math.PI / (n - 1);
+            double sum = 0;
             for (int i = 0; i < n; i++)
             {
-                double w;
-                switch (windowtype)
-                {
-                    case DSP_FFT_WINDOW.TRIANGLE: w = 1 - Math.Abs(2.0 * i / (n - 1) - 1); break;
-                    case DSP_FFT_WINDOW.HAMMING: w = 0.54 - 0.46 * Math.Cos(a * i); break;
-                    case DSP_FFT_WINDOW.HANNING: w = 0.5 - 0.5 * Math.Cos(a * i); break;
-                    case DSP_FFT_WINDOW.BLACKMAN: w = 0.42 - 0.5 * Math.Cos(a * i) + 0.08 * Math.Cos(2 * a * i); break;
-                    case DSP_FFT_WINDOW.BLACKMANHARRIS: w = 0.35875 - 0.48829 * Math.Cos(a * i) + 0.14128 * Math.Cos(2 * a * i) - 0.01168 * Math.Cos(3 * a * i); break;
-                    default: w = 1; break;
-                }
+                double w = 1 - Math.Abs(2.0 * i / (n - 1) - 1); // triangle window
                 re[i] = x[i] * w;
                 sum += w;
             }

@@ -30,9 +30,7 @@ namespace FMOD
 
     public enum TIMEUNIT
     {
-        MS = 1,
-        PCM = 2,
-        PCMBYTES = 4
+        MS = 1
     }
 
     public enum INITFLAG
@@ -47,12 +45,7 @@ namespace FMOD
 
     public enum DSP_FFT_WINDOW
     {
-        RECT,
-        TRIANGLE,
-        HAMMING,
-        HANNING,
-        BLACKMAN,
-        BLACKMANHARRIS
+        TRIANGLE = 1
     }
 
     /// <summary>

@@ -26,11 +26,11 @@ static Display *getDisplay(void)
     return display;
 }
 
-/* Mode 0 (and the current/registry settings, -1/-2) is the X screen's current mode; there are no others. */
+/* Mode 0 is the X screen's current mode; there are no others. */
 int EnumDisplaySettings(const char *deviceName, int modeNum, DEVMODE1 *dm)
 {
     Display *d = getDisplay();
-    if (!d || !dm || modeNum > 0 || modeNum < -2) return 0;
+    if (!d || !dm || modeNum != 0) return 0;
     int s = DefaultScreen(d);
     strncpy(dm->dmDeviceName, DisplayString(d), sizeof dm->dmDeviceName - 1);
     dm->dmSpecVersion = 0x0401;
@@ -43,33 +43,12 @@ int EnumDisplaySettings(const char *deviceName, int modeNum, DEVMODE1 *dm)
     return 1;
 }
 
-/* Virtual key code to X keysym: Esc, Enter, Space, Shift, Ctrl, Alt, arrows, F1-F12, 0-9, A-Z. */
-static KeySym keysymFor(int vk)
-{
-    switch (vk) {
-    case 0x0D: return XK_Return;
-    case 0x10: return XK_Shift_L;
-    case 0x11: return XK_Control_L;
-    case 0x12: return XK_Alt_L;
-    case 0x1B: return XK_Escape;
-    case 0x20: return XK_space;
-    case 0x25: return XK_Left;
-    case 0x26: return XK_Up;
-    case 0x27: return XK_Right;
-    case 0x28: return XK_Down;
-    }
-    if (vk >= '0' && vk <= '9') return XK_0 + (vk - '0');
-    if (vk >= 'A' && vk <= 'Z') return XK_a + (vk - 'A');
-    if (vk >= 0x70 && vk <= 0x7B) return XK_F1 + (vk - 0x70);
-    return NoSymbol;
-}
-
+/* Only Esc (virtual key 0x1B) is known; any other key reads as up. */
 short GetAsyncKeyState(int vKey)
 {
     Display *d = getDisplay();
-    KeySym sym = keysymFor(vKey);
-    if (!d || sym == NoSymbol) return 0;
-    KeyCode kc = XKeysymToKeycode(d, sym);
+    if (!d || vKey != 0x1B) return 0;
+    KeyCode kc = XKeysymToKeycode(d, XK_Escape);
     char keys[32];
     if (!kc) return 0;
     XQueryKeymap(d, keys);
