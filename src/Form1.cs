@@ -123,6 +123,18 @@ namespace DemoEditor
         }
 
         /// <summary>
+        /// Takes the hint away: the pointer is over nothing that has one, or left the timeline.
+        /// </summary>
+        public static void hideTooltip()
+        {
+            Form1 form = Program.MyForm;
+            if (form != null)
+            {
+                form.toolTip.Hide(form.trackBar);
+            }
+        }
+
+        /// <summary>
         /// Project layout: music file name, the music's ticks, then the timeline.
         /// </summary>
         public static bool openProject(string file, TrackBar tb, List<Function> library, ref string musicFile)
@@ -621,14 +633,15 @@ namespace DemoEditor
         /// </summary>
         private void timer_Tick(object sender, EventArgs e)
         {
-            float deltaTime = (float)frameWatch.Elapsed.TotalSeconds;
+            // paused, nothing that runs on the frame time moves
+            float deltaTime = playing ? (float)frameWatch.Elapsed.TotalSeconds : 0;
             frameWatch.Reset();
             frameWatch.Start();
 
             if (playing)
             {
-                // synced: the music is the clock, unless the position was moved by hand
-                if (buttonSynced.Checked && soundOn && mySound.getLength() > 0 && trackBar.CurrentPosition == lastPosition)
+                // synced: the music is the clock up to its end, unless the position was moved by hand
+                if (buttonSynced.Checked && soundOn && trackBar.CurrentPosition < mySound.getLength() && trackBar.CurrentPosition == lastPosition)
                 {
                     trackBar.CurrentPosition = mySound.getPosition();
                 }

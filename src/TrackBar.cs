@@ -228,6 +228,7 @@ namespace DemoEditor
             parts.Remove(p);
             if (selectedPart == p)
                 selectedPart = null;
+            Form1.hideTooltip();
             Invalidate();
         }
 
@@ -485,7 +486,7 @@ namespace DemoEditor
             List<float> candidates = new List<float>();
             candidates.Add(currentPosition);
             Sound sound = MySound;
-            if (sound != null)
+            if (sound != null && sound.ticks.Count > 0)
                 candidates.Add(sound.getClosestTick(time));
             foreach (Part p in parts)
             {
@@ -632,7 +633,15 @@ namespace DemoEditor
                 if (p.setCursor(x, y))
                     return;
             }
+            else
+                Form1.hideTooltip();
             Cursor = Cursors.Default;
+        }
+
+        protected override void OnMouseLeave(EventArgs e)
+        {
+            base.OnMouseLeave(e);
+            Form1.hideTooltip();
         }
 
         protected override void OnMouseUp(MouseEventArgs e)

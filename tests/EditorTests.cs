@@ -24,6 +24,11 @@ namespace DemoEditor.Tests
             return null;
         }
 
+        static void Call(string method, params object[] args)
+        {
+            typeof(Form1).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Rig.Editor, args);
+        }
+
         [Fact]
         public void PlayingRendersLoopsAndRecordsTicks()
         {
@@ -32,6 +37,11 @@ namespace DemoEditor.Tests
             int presents = Rig.Device.PresentCount;
             ToolStripButton record = (ToolStripButton)Tool("Record ticks (Enter)");
             record.Checked = true;
+            // synced to music that ends before the timeline: past its end the timer carries the position on
+            Rig.WriteWav("eshort.wav", 0.2f, 440, 0.5f);
+            Call("loadMusic", "eshort.wav");
+            ToolStripButton synced = (ToolStripButton)Tool("Synced to the music");
+            synced.Checked = true;
             Tool("Play").PerformClick();
 
             // the timer's frames for a second: the position runs up to the loop position, then starts again
@@ -52,20 +62,27 @@ namespace DemoEditor.Tests
             typeof(Form1).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Rig.Editor, key);
             Tool("Pause").PerformClick();
             record.Checked = false;
+            synced.Checked = false;
 
             Assert.True(looped);
             Assert.InRange(highest, 0.3f, 0.45f);
             Assert.True(Rig.Device.PresentCount > presents + 10);
             Assert.Equal(Color.Blue.ToArgb(), Rig.Device.LastClearColor.ToArgb());
             Assert.Single(Rig.Editor.MySound.ticks);
-            Rig.Editor.MySound.ticks.Clear();
+            Call("resetSound");
 
-            // paused, the position stays
-            float paused = tb.CurrentPosition;
-            Application.DoEvents();
-            Thread.Sleep(50);
-            Application.DoEvents();
-            Assert.Equal(paused, tb.CurrentPosition);
+            // paused, the preview renders but neither the position nor what runs on the frame time moves
+            Scene3D scene = Scene3DTests.Load(Scene3DTests.F("moveMeshIncremental", 1, "ball", 2, 10f, 3, 0f, 4, 0f));
+            float x = scene.getMeshByName("ball").Position.X;
+            presents = Rig.Device.PresentCount;
+            for (int i = 0; i < 10; i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Assert.True(Rig.Device.PresentCount > presents);
+            Assert.Equal(0f, tb.CurrentPosition);
+            Assert.Equal(x, scene.getMeshByName("ball").Position.X);
         }
     }
 }

@@ -22,6 +22,7 @@ namespace DemoEditor.Tests
                 if (editor == null)
                 {
                     editor = new Form1(new[] { "editmyass" });
+                    typeof(Program).GetField("myForm", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, editor);
                     editor.Show();
                     Application.DoEvents();
                 }

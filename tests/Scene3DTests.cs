@@ -51,7 +51,7 @@ namespace DemoEditor.Tests
         }
 
         // the file loaded by a part (0..1 s) that also holds the given functions
-        static Scene3D Load(params Function[] fns)
+        internal static Scene3D Load(params Function[] fns)
         {
             Write3DS();
             TrackBar tb = Rig.Fresh();
@@ -63,7 +63,7 @@ namespace DemoEditor.Tests
         }
 
         // a Scene3D function on the loaded scene
-        static Function F(string fn, params object[] slots)
+        internal static Function F(string fn, params object[] slots)
         {
             return Rig.Set(Rig.Set(Rig.Fn("Scene3D." + fn), 0, File3), slots);
         }

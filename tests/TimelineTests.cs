@@ -113,7 +113,8 @@ namespace DemoEditor.Tests
             tb.Zoom = 50;
             Part a = Rig.AddPart(tb, "a", 0, 2, 0);
             Part b = Rig.AddPart(tb, "b", 8, 1, 1);
-            Rig.Editor.MySound.ticks.Add(5);
+            // music without ticks: parts snap to the position and to other parts
+            Rig.Editor.MySound.ticks.Clear();
             tb.Refresh();
             float header = Configuration.heightPositionBar + Configuration.partTopSpace + 5;
 
@@ -122,25 +123,61 @@ namespace DemoEditor.Tests
             Mouse(tb, "Up", MouseButtons.Left, 75, 2);
             Assert.Equal(1.5f, tb.CurrentPosition, 3);
 
-            // dragging the header by 2.9 s: the end lands near the tick and snaps to it; to track 1
+            // dragging the header by 1.45 s: the start lands near the position and snaps to it; to track 1
             Mouse(tb, "Down", MouseButtons.Left, 50, header);
-            Mouse(tb, "Move", MouseButtons.Left, 50 + 2.9f * 50, header + Configuration.trackHeight);
-            Mouse(tb, "Up", MouseButtons.Left, 50 + 2.9f * 50, header + Configuration.trackHeight);
-            Assert.Equal(3f, a.Start, 3);
+            Mouse(tb, "Move", MouseButtons.Left, 50 + 1.45f * 50, header + Configuration.trackHeight);
+            Mouse(tb, "Up", MouseButtons.Left, 50 + 1.45f * 50, header + Configuration.trackHeight);
+            Assert.Equal(1.5f, a.Start, 3);
             Assert.Equal(1, a.Track);
             Assert.Same(a, tb.SelectedPart);
 
             // dragging the right edge near the other part's start snaps the end to it
             tb.Refresh();
-            Mouse(tb, "Down", MouseButtons.Left, 5 * 50, header + Configuration.trackHeight);
+            Mouse(tb, "Down", MouseButtons.Left, 3.5f * 50, header + Configuration.trackHeight);
             Mouse(tb, "Move", MouseButtons.Left, 7.9f * 50, header + Configuration.trackHeight);
             Mouse(tb, "Up", MouseButtons.Left, 7.9f * 50, header + Configuration.trackHeight);
-            Assert.Equal(5f, a.Length, 3);
+            Assert.Equal(6.5f, a.Length, 3);
+
+            // and near a recorded tick to the tick
+            Rig.Editor.MySound.ticks.Add(5);
+            tb.Refresh();
+            Mouse(tb, "Down", MouseButtons.Left, 8 * 50 - 1, header + Configuration.trackHeight);
+            Mouse(tb, "Move", MouseButtons.Left, 5.05f * 50, header + Configuration.trackHeight);
+            Mouse(tb, "Up", MouseButtons.Left, 5.05f * 50, header + Configuration.trackHeight);
+            Assert.Equal(3.5f, a.Length, 3);
+            Rig.Editor.MySound.ticks.Clear();
 
             typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(tb, new object[] { new KeyEventArgs(Keys.Delete) });
             Assert.Equal(new[] { b }, tb.Parts);
-            Rig.Editor.MySound.ticks.Clear();
+        }
+
+        // the editor's hint window over the timeline
+        static bool HintShown()
+        {
+            ToolTip tip = (ToolTip)Rig.Private(Rig.Editor, "toolTip");
+            return ((Control)typeof(ToolTip).GetField("tooltip_window", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tip)).Visible;
+        }
+
+        [Fact]
+        public void HintsGoWhenThePointerIsOverNothingThatHasOne()
+        {
+            TrackBar tb = Rig.Fresh();
+            tb.Zoom = 50;
+            Part a = Rig.AddPart(tb, "a", 0, 2, 0);
+            tb.Refresh();
+            float header = Configuration.heightPositionBar + Configuration.partTopSpace + 5;
+            // over the part's header its hint shows; over no part, off the timeline or after a delete it goes
+            Mouse(tb, "Move", MouseButtons.None, 50, header);
+            Assert.True(HintShown());
+            Mouse(tb, "Move", MouseButtons.None, 300, header);
+            Assert.False(HintShown());
+            Mouse(tb, "Move", MouseButtons.None, 50, header);
+            typeof(Control).GetMethod("OnMouseLeave", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tb, new object[] { System.EventArgs.Empty });
+            Assert.False(HintShown());
+            Mouse(tb, "Move", MouseButtons.None, 50, header);
+            tb.deletePart(a);
+            Assert.False(HintShown());
         }
     }
 }
