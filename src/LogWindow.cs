@@ -148,8 +148,9 @@ namespace DemoEditor
 
         public void verbose(string msg)
         {
-            // lines from other threads (MIDI, finalizers) go to the window's own thread
-            if (IsDisposed)
+            // lines from other threads (MIDI, finalizers) go to the window's own thread, which
+            // takes none once the editor closes (the MIDI finalizer logs at exit)
+            if (IsDisposed || Helper.IsClosing)
                 return;
             if (InvokeRequired)
             {

@@ -1,4 +1,7 @@
+using System;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Drawing;
 using System.Reflection;
 using System.Threading;
@@ -83,6 +86,52 @@ namespace DemoEditor.Tests
             Assert.True(Rig.Device.PresentCount > presents);
             Assert.Equal(0f, tb.CurrentPosition);
             Assert.Equal(x, scene.getMeshByName("ball").Position.X);
+        }
+
+        static string[] EditorWindows()
+        {
+            return PlayerTests.Xdo("search --name \"DemoEditor - \"").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        // the editor started as a user starts it, with MIDI input from a FIFO, ends on File > Exit > Don't save
+        [Fact]
+        public void EditorEndsAfterMidiInput()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "editor-" + Guid.NewGuid().ToString("N"));
+            string fifo = Path.Combine(dir, "midi");
+            Directory.CreateDirectory(dir);
+            Process.Start("mkfifo", fifo).WaitForExit();
+            string[] others = EditorWindows();
+            ProcessStartInfo si = new ProcessStartInfo("mono", "\"" + Path.Combine(Rig.Dir, "DemoEditor.exe") + "\" editmyass") { UseShellExecute = false, WorkingDirectory = dir };
+            si.EnvironmentVariables["MONO_IOMAP"] = "all";
+            si.EnvironmentVariables["DEMOEDITOR_MIDI_IN"] = fifo;
+            using (Process p = Process.Start(si))
+            {
+                try
+                {
+                    string id = null;
+                    for (int i = 0; i < 300 && id == null; i++)
+                    {
+                        Thread.Sleep(100);
+                        id = EditorWindows().FirstOrDefault(w => !others.Contains(w));
+                    }
+                    Process.Start("sh", "-c \"echo E0 7F 07 > " + fifo + "; echo E0 00 02 > " + fifo + "\"").WaitForExit();
+                    Thread.Sleep(500);
+                    PlayerTests.Xdo("mousemove --window " + id + " 28 12 click 1");
+                    Thread.Sleep(500);
+                    PlayerTests.Xdo("mousemove --window " + id + " 60 182 click 1");
+                    string box = PlayerTests.Xdo("search --sync --name MyMessageBox").Split('\n')[0];
+                    PlayerTests.Xdo("mousemove --window " + box + " 42 77 click 1");
+                    Assert.True(p.WaitForExit(10000), "the editor did not end");
+                    Assert.Equal(0, p.ExitCode);
+                }
+                finally
+                {
+                    if (!p.HasExited)
+                        p.Kill();
+                    Directory.Delete(dir, true);
+                }
+            }
         }
     }
 }

@@ -37,7 +37,7 @@ namespace DemoEditor.Tests
         }
 
         // runs xdotool, killed after 30 s
-        static string Xdo(string args)
+        internal static string Xdo(string args)
         {
             ProcessStartInfo si = new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true };
             using (Process p = Process.Start(si))

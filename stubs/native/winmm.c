@@ -39,7 +39,16 @@ static void send(unsigned int msg, uintptr_t p1, uintptr_t p2)
     if (callback) callback((void *)(uintptr_t)HANDLE, msg, instance, p1, p2);
 }
 
-/* Sends one line as MIM_DATA: status | data1 << 8 | data2 << 16, time in ms since start. */
+/* Runs the callback for one MIM_DATA message (param1, param2). */
+static void *deliver(void *params)
+{
+    send(MIM_DATA, ((uintptr_t *)params)[0], ((uintptr_t *)params)[1]);
+    return NULL;
+}
+
+/* Sends one line as MIM_DATA: status | data1 << 8 | data2 << 16, time in ms since start. The
+   callback runs on a thread of its own that ends with it: a thread that has entered the runtime
+   is waited for at exit, and the reader runs until it is stopped. */
 static void sendLine(char *line, struct timespec *t0)
 {
     unsigned int msg = 0;
@@ -54,7 +63,9 @@ static void sendLine(char *line, struct timespec *t0)
     if (!n) return;
     struct timespec t;
     clock_gettime(CLOCK_MONOTONIC, &t);
-    send(MIM_DATA, msg, (uintptr_t)((t.tv_sec - t0->tv_sec) * 1000 + (t.tv_nsec - t0->tv_nsec) / 1000000));
+    uintptr_t params[2] = { msg, (uintptr_t)((t.tv_sec - t0->tv_sec) * 1000 + (t.tv_nsec - t0->tv_nsec) / 1000000) };
+    pthread_t callbackThread;
+    if (pthread_create(&callbackThread, NULL, deliver, params) == 0) pthread_join(callbackThread, NULL);
 }
 
 /* Reads without blocking so a stop request is seen: a file ends at its end, a FIFO is read until stopped. */
