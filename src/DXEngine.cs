@@ -147,12 +147,16 @@ namespace DemoEditor
                     presentParams.MultiSample = Helper.AAType;
 
                     Helper.verbose(presentParams.ToString());
-                    // Full screen uses a new form with an empty cursor in place of the edit panel.
-                    Form window = new System.Windows.Forms.Form();
-                    window.Cursor = new Cursor(this.GetType(), "EmptyCursor.cur");
-                    window.Show();
-                    presentParams.DeviceWindow = window;
-                    device = new Device(0, DeviceType.Hardware, window, CreateFlags.HardwareVertexProcessing, presentParams);
+                    // Full screen uses a new form with an empty cursor in place of the edit panel. A
+                    // device that was reset is kept, with its window, since the scenes hold it.
+                    if (device == null)
+                    {
+                        Form window = new System.Windows.Forms.Form();
+                        window.Cursor = new Cursor(this.GetType(), "EmptyCursor.cur");
+                        window.Show();
+                        presentParams.DeviceWindow = window;
+                        device = new Device(0, DeviceType.Hardware, window, CreateFlags.HardwareVertexProcessing, presentParams);
+                    }
                 }
                 else
                 {
@@ -164,10 +168,11 @@ namespace DemoEditor
                     presentParams.AutoDepthStencilFormat = DepthFormat.D16;
                     presentParams.MultiSample = Helper.AAType;
 
-                    device = new Device(0, DeviceType.Hardware, panel, CreateFlags.HardwareVertexProcessing, presentParams);
+                    if (device == null)
+                        device = new Device(0, DeviceType.Hardware, panel, CreateFlags.HardwareVertexProcessing, presentParams);
                 }
 
-                // The new device is passed to Helper each time init runs, including after a reset.
+                // The device is passed to Helper each time init runs, including after a reset.
                 Helper.setDevice(device);
 
                 device.RenderState.ZBufferWriteEnable = true;
@@ -221,10 +226,14 @@ namespace DemoEditor
 
             Helper.verboseLine("Backbuffer format:");
             // The back buffer and depth surface descriptions are logged for diagnosis.
-            SurfaceDescription sd = device.GetBackBuffer(0, 0, BackBufferType.Mono).Description;
+            // Both surface references are released again, since a reset fails while any is held.
+            SurfaceDescription sd;
+            using (Surface backBuffer = device.GetBackBuffer(0, 0, BackBufferType.Mono))
+                sd = backBuffer.Description;
             Helper.verbose(sd.ToString());
             Helper.verboseLine("Depth/stencil buffer format:");
-            Helper.verbose(device.DepthStencilSurface.Description.ToString());
+            using (Surface depthStencil = device.DepthStencilSurface)
+                Helper.verbose(depthStencil.Description.ToString());
         }
 
         public void startUp()
@@ -273,7 +282,7 @@ namespace DemoEditor
                     try
                     {
                         // Resets with the current presentation parameters, then runs init to set
-                        // up state and resources again.
+                        // up state and resources again on the same device.
                         device.Reset(new PresentParameters[] { device.PresentationParameters });
 
                         // reset was possible so recreate all resources and reinit all state settings of the device
@@ -406,6 +415,7 @@ namespace DemoEditor
         {
             // After dispose the device is null, so render ends through errorExit and canRender
             // with a lost flag fails.
+            font.Dispose();
             device.Dispose();
             device = null;
         }

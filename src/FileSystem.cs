@@ -27,9 +27,10 @@ namespace DemoEditor
         public static void init()
         {
             Helper.verboseLine("Checking " + System.Windows.Forms.Application.ExecutablePath);
+            FileStream fs = null;
             try
             {
-                FileStream fs = new FileStream(System.Windows.Forms.Application.ExecutablePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                fs = new FileStream(System.Windows.Forms.Application.ExecutablePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 BinaryReader reader = new BinaryReader(fs);
                 // Trailer layout at the end of the file: start offset, file count, then the
                 // signature in the last four bytes, all little-endian.
@@ -67,7 +68,14 @@ namespace DemoEditor
                 reader.Close();
                 fs.Close();
             }
-            catch (Exception e) { Helper.verboseLine(e.ToString()); }
+            catch (Exception e)
+            {
+                Helper.verboseLine(e.ToString());
+                // a damaged pack counts as none, so the files are read from disk
+                files = null;
+                if (fs != null)
+                    fs.Close();
+            }
         }
 
         /// <summary>

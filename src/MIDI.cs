@@ -57,14 +57,13 @@ namespace DemoEditor
         private const uint MMSYSERR_INVALPARAM = 11;
 
         /// <summary>
-        /// Divisor for the 14-bit pitch-bend value, so 1023 maps to 1.0; larger raw values give
-        /// results above 1.
+        /// Divisor for the 14-bit pitch-bend value, so its full range 0..16383 maps to 0..1.
         /// </summary>
-        private const float maxValueProvided = 1023;
+        private const float maxValueProvided = 16383;
 
 
         // prevent collection
-        private static MidiInProc mipd;
+        private MidiInProc mipd;
 
         // handle
         private static System.IntPtr hMidi;
@@ -78,8 +77,8 @@ namespace DemoEditor
         private bool[] buttonIsPressed;
 
         /// <summary>
-        /// Called by winmm on its own thread; it writes the cache arrays without locking, so
-        /// readers may see a knob value and its changed flag at slightly different moments.
+        /// Called by winmm on its own thread; a knob value and its changed flag are written and
+        /// read together under a lock on knobValues.
         /// </summary>
         private void mip(System.IntPtr lphMidiIn, uint wMsg, System.IntPtr dwInstance, System.IntPtr dwParam1, System.IntPtr dwParam2)
         {
@@ -122,10 +121,13 @@ namespace DemoEditor
                             break;
                         case 0x0E:
                             // Pitch bend joins two 7-bit bytes into a 14-bit value, data2 high and
-                            // data1 low; data1 0x7F with data2 0x07 gives 1023, which divides to
+                            // data1 low; data1 0x7F with data2 0x7F gives 16383, which divides to
                             // 1.0.
-                            knobValues[channel] = (data2 << 7 | data1) / maxValueProvided;
-                            knobValueHasChanged[channel] = true;
+                            lock (knobValues)
+                            {
+                                knobValues[channel] = (data2 << 7 | data1) / maxValueProvided;
+                                knobValueHasChanged[channel] = true;
+                            }
                             break;
                         default:
                             break;
@@ -182,10 +184,13 @@ namespace DemoEditor
         // returns true if the value has changed since the last call
         public bool getMIDIValue(int channel, out float value)
         {
-            bool ret = knobValueHasChanged[channel];
-            knobValueHasChanged[channel] = false;
-            value = knobValues[channel];
-            return ret;
+            lock (knobValues)
+            {
+                bool ret = knobValueHasChanged[channel];
+                knobValueHasChanged[channel] = false;
+                value = knobValues[channel];
+                return ret;
+            }
         }
 
         public bool getButtonState(int channel)
@@ -195,8 +200,8 @@ namespace DemoEditor
 
         public void startMIDI()
         {
-            // Kept in a static field so the garbage collector does not free the delegate while
-            // winmm still holds its pointer.
+            // Kept in a field so the garbage collector does not free the delegate while winmm
+            // still holds its pointer (the finalizer closes the device before both go).
             mipd = new MidiInProc(mip);
 
             IntPtr nPtr = new IntPtr(0);

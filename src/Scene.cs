@@ -139,9 +139,9 @@ namespace DemoEditor
             string RTSName = (string)(parameters[1].ValString);
             //texture name ok, get it and begin rendering
             rtsTexture = Helper.textureManager.getTextureByName(RTSName);
-            // The texture is dereferenced without a null check, so the name must refer to a
-            // texture the texture manager knows.
-            if (!rtsTexture.IsRTS)
+            // A name the texture manager cannot find or load gives null, which is refused like a
+            // texture that is no render target.
+            if (rtsTexture == null || !rtsTexture.IsRTS)
             {
                 Helper.verboseLine("beginRTS: Requested target texture is no RTS texture");
                 // Resetting to null means a following endRTS logs a message instead of ending a
@@ -165,7 +165,7 @@ namespace DemoEditor
             string RTSName = (string)(parameters[1].ValString);
             //texture name ok, get it and begin rendering
             rtsTexture = Helper.textureManager.getTextureByName(RTSName);
-            if (!rtsTexture.IsRTS)
+            if (rtsTexture == null || !rtsTexture.IsRTS)
             {
                 Helper.verboseLine("beginRTS: Requested target texture is no RTS texture");
                 rtsTexture = null;
@@ -368,13 +368,16 @@ namespace DemoEditor
                 if (drawingTop < Configuration.heightPositionBar)
                     drawingTop = (int)Configuration.heightPositionBar;
 
-                graphics.Clip = new Region(new Rectangle((int)left, drawingTop, (int)width, (int)height));
-                graphics.DrawString(
-                    name,
-                    new Font(new FontFamily(Configuration.fontName), Configuration.fontHeightFunction, FontStyle.Italic, GraphicsUnit.Pixel),
-                    Brushes.Black,
-                    left,
-                    top);
+                using (Region clip = new Region(new Rectangle((int)left, drawingTop, (int)width, (int)height)))
+                    graphics.Clip = clip;
+                using (FontFamily family = new FontFamily(Configuration.fontName))
+                using (Font font = new Font(family, Configuration.fontHeightFunction, FontStyle.Italic, GraphicsUnit.Pixel))
+                    graphics.DrawString(
+                        name,
+                        font,
+                        Brushes.Black,
+                        left,
+                        top);
                 // The previous clip region is restored after drawing the name. The saved copy is
                 // disposed once it has been assigned back.
                 graphics.Clip = reg;
@@ -405,12 +408,15 @@ namespace DemoEditor
                     //render parameter count
                     StringFormat format = new StringFormat();
                     format.Alignment = StringAlignment.Far;
-                    graphics.DrawString(
-                        "" + parameters.Count,
-                        new Font(new FontFamily(Configuration.fontName), Configuration.fontHeightNumber, FontStyle.Regular, GraphicsUnit.Pixel),
-                        Brushes.Black,
-                        left + width,
-                        top, format);
+                    using (FontFamily family = new FontFamily(Configuration.fontName))
+                    using (Font font = new Font(family, Configuration.fontHeightNumber, FontStyle.Regular, GraphicsUnit.Pixel))
+                        graphics.DrawString(
+                            "" + parameters.Count,
+                            font,
+                            Brushes.Black,
+                            left + width,
+                            top, format);
+                    format.Dispose();
                 }
             }
             if (isShowingUnbound)
@@ -419,7 +425,7 @@ namespace DemoEditor
                 {
                     // The highlight frame is 1 pixel shorter, so its bottom edge stays inside the
                     // function's area.
-                    graphics.DrawRectangle(new Pen(Brushes.Red, 1.0f), left, top, width, totalHeight - 1.0f);
+                    graphics.DrawRectangle(Pens.Red, left, top, width, totalHeight - 1.0f);
                 }
                 p.Dispose();
             }

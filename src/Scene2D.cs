@@ -62,6 +62,7 @@ namespace DemoEditor
             if (!parameters[5].Unbound) width = (float)parameters[5].getFloatValue((float)time, deltaTime);
             if (!parameters[6].Unbound) height = (float)parameters[6].getFloatValue((float)time, deltaTime);
             if (!parameters[7].Unbound) opacity = (float)parameters[7].getFloatValue((float)time, deltaTime);
+            opacity = Math.Max(0, Math.Min(1, opacity));
             // The mode is animated as a float and truncated, so 1.9 selects mode 1.
             if (!parameters[8].Unbound) mode = (int)parameters[8].getFloatValue((float)time, deltaTime);
 
@@ -76,8 +77,8 @@ namespace DemoEditor
             if (tex.ViewPortWidth > 0)
                 screenWidth = (float)tex.ViewPortWidth / (float)tex.Width;
 
-            // y is the top edge, so the bottom row sits at y - height. Opacity above 1 or below 0
-            // makes an alpha outside 0..255, which FromArgb rejects.
+            // y is the top edge, so the bottom row sits at y - height. Opacity was clamped to 0..1
+            // above, since FromArgb rejects an alpha outside 0..255.
             v[0] = new CustomVertex.TransformedColoredTextured(Helper.getScreenXFromUni(x), Helper.getScreenYFromUni(y - height), 0, 1, System.Drawing.Color.FromArgb((int)(opacity * 255), 255, 255, 255).ToArgb(), 0, 0);
             v[1] = new CustomVertex.TransformedColoredTextured(Helper.getScreenXFromUni(x + width), Helper.getScreenYFromUni(y - height), 0, 1, System.Drawing.Color.FromArgb((int)(opacity * 255), 255, 255, 255).ToArgb(), screenWidth, 0);
             v[2] = new CustomVertex.TransformedColoredTextured(Helper.getScreenXFromUni(x + width), Helper.getScreenYFromUni(y), 0, 1, System.Drawing.Color.FromArgb((int)(opacity * 255), 255, 255, 255).ToArgb(), screenWidth, screenHeight);
@@ -187,6 +188,7 @@ namespace DemoEditor
             if (!parameters[6].Unbound) rotation = (float)parameters[6].getFloatValue((float)time, deltaTime);
             if (!parameters[7].Unbound) aspectRatio = (float)parameters[7].getFloatValue((float)time, deltaTime);
             if (!parameters[8].Unbound) opacity = (float)parameters[8].getFloatValue((float)time, deltaTime);
+            opacity = Math.Max(0, Math.Min(1, opacity));
             if (!parameters[9].Unbound) mode = (int)parameters[9].getFloatValue((float)time, deltaTime);
 
             MyTexture tex = Helper.textureManager.getTextureByName(filename);

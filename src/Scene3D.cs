@@ -245,13 +245,13 @@ namespace DemoEditor
 
         public List<MyMesh> getMeshesByName(string name)
         {
-            // This returns null, not an empty list, when the scene has no meshes. Callers that
-            // test only Count, such as changeMesh, moveMesh, renderParticleSystem and the katamari
-            // functions, would then throw. Only bindAnimTime checks for null.
+            // An empty list comes back when the scene has no meshes, so callers that test only
+            // Count, such as changeMesh, moveMesh, renderParticleSystem and the katamari
+            // functions, find nothing to change.
             if (meshes.Count == 0)
             {
                 Helper.verboseLine("getMeshesByName: Scene " + name + " has no meshes");
-                return null;
+                return new List<MyMesh>();
             }
 
             List<MyMesh> retMeshes = new List<MyMesh>();
@@ -745,8 +745,8 @@ namespace DemoEditor
 
             float boundTime = parameters[2].getFloatValue((float)time, deltaTime);
 
-            // The same query is applied to meshes, lights and cameras. The lists come back null
-            // when that kind of object is empty, which the null checks below handle. Lights and
+            // The same query is applied to meshes, lights and cameras. The light and camera lists
+            // come back null when that kind of object is empty, which the null checks below handle. Lights and
             // cameras match by plain substring, so the '+', '-' and '#' syntax applies to meshes
             // only.
             List<MyMesh> meshes = getMeshesByName(parameters[1].ValString);

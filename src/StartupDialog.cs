@@ -338,7 +338,7 @@ if (GetAsyncKeyState(Keys.Escape)!=0) playing=false;
 
 			// Red is the form's TransparencyKey, so the red fill shows as see-through and only the
 			// bars stay visible.
-			bufferg.FillRectangle(new SolidBrush(Color.Red), this.ClientRectangle);
+			bufferg.FillRectangle(Brushes.Red, this.ClientRectangle);
 
 			{
 				float voffset;
@@ -346,13 +346,17 @@ if (GetAsyncKeyState(Keys.Escape)!=0) playing=false;
 					// Each of the eight bars moves between 0 and Height-16, phase-shifted by 0.3
 					// per bar.
 					voffset = (float)((1.0+Math.Sin(angle*2.0+i*0.3))*0.5)*(Height-16);
-					bufferg.FillRectangle(new System.Drawing.Drawing2D.LinearGradientBrush(new Rectangle(0,(int)voffset,100,16),Color.White,
-						Color.FromArgb(128-i*16,128,128-i*8),90.0f,false),0,voffset,Width,15);
+					using (System.Drawing.Drawing2D.LinearGradientBrush bar = new System.Drawing.Drawing2D.LinearGradientBrush(new Rectangle(0,(int)voffset,100,16),Color.White,
+						Color.FromArgb(128-i*16,128,128-i*8),90.0f,false))
+						bufferg.FillRectangle(bar,0,voffset,Width,15);
 				}
 			}
 
 			// put the buffer into the original DC to draw it on screen
 			g.DrawImage(buffer,0,0);
+			bufferg.Dispose();
+			buffer.Dispose();
+			g.Dispose();
 
 			stillRendering=false;
 		}
@@ -600,6 +604,7 @@ if (GetAsyncKeyState(Keys.Escape)!=0) playing=false;
 				e.Graphics.DrawString(Text, Font, Brushes.Black, e.Graphics.ClipBounds,sformat);
 			else
 				e.Graphics.DrawString(Text, Font, Brushes.DimGray, e.Graphics.ClipBounds,sformat);
+			sformat.Dispose();
 		}
 	}
 }

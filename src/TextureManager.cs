@@ -58,6 +58,14 @@ namespace DemoEditor
                 {
                     textures.RemoveAt(i);
                     listView.Items.RemoveByKey(name);
+                    // Its thumbnail goes too, and the items after it move up one image, so an image
+                    // index stays equal to the list position.
+                    if (imageList != null)
+                    {
+                        imageList.Images.RemoveAt(i);
+                        for (int j = i; j < listView.Items.Count; j++)
+                            listView.Items[j].ImageIndex = j;
+                    }
                 }
             }
         }
@@ -143,6 +151,8 @@ namespace DemoEditor
                     Helper.verboseLine("Msg: " + e.Message + "\r\n" + e.StackTrace);
                     // On load failure null is returned and nothing is added, though a reloaded
                     // entry has already lost its texture.
+                    if (str != null)
+                        str.Close();
                     return null;
                 }
                 tex.IsRTS = false;
@@ -172,9 +182,10 @@ namespace DemoEditor
                     if (imageList != null)
                     {
                         // The stream was consumed by the texture loader and must be rewound to
-                        // build the thumbnail.
+                        // build the thumbnail. The list gets a copy, so the stream can be closed.
                         str.Seek(0, SeekOrigin.Begin);
-                        imageList.Images.Add(System.Drawing.Image.FromStream(str));
+                        using (System.Drawing.Image image = System.Drawing.Image.FromStream(str))
+                            imageList.Images.Add(new System.Drawing.Bitmap(image));
                     }
                     if (listView != null)
                     {
@@ -198,6 +209,8 @@ namespace DemoEditor
                 // A reload adds no entries, only redraws the reference counts.
                 refresh();
             }
+            if (str != null)
+                str.Close();
             return tex;
 
         }
@@ -256,7 +269,7 @@ namespace DemoEditor
         /// </summary>
         public string getNameForIndex(int index)
         {
-            if (index < 0 || index >= listView.Items.Count) return "";
+            if (listView == null || index < 0 || index >= listView.Items.Count) return "";
             if (listView != null)
             {
                 return listView.Items[index].Name;

@@ -62,6 +62,15 @@ namespace DemoEditor.Tests
             Assert.Equal("tune.wav", music);
             Assert.Contains("missing.sqp", Form1.LogWindow.TextBox1.Text);
             ticks.Clear();
+
+            // while the log is frozen its lines wait; unfreezing appends them to what was there
+            Button freeze = (Button)Rig.Private(Form1.LogWindow, "buttonLogFreeze");
+            freeze.PerformClick();
+            Form1.openProject("frozen.sqp", tb, library, ref music);
+            Assert.DoesNotContain("frozen.sqp", Form1.LogWindow.TextBox1.Text);
+            freeze.PerformClick();
+            Assert.Contains("missing.sqp", Form1.LogWindow.TextBox1.Text);
+            Assert.Contains("frozen.sqp", Form1.LogWindow.TextBox1.Text);
         }
 
         [Fact]

@@ -78,7 +78,7 @@ namespace DemoEditor.Tests
         public void MidiInputDecodesKnobsAndButtons()
         {
             Form1 editor = Rig.Editor;
-            string file = Rig.Write("rmidi.txt", "E0 7F 07\nE3 00 04\n92 3C 40\n92 3C 00\n95 3C 40\n85 3C 40\n91 3C 40\n");
+            string file = Rig.Write("rmidi.txt", "E0 7F 7F\nE3 00 40\n92 3C 40\n92 3C 00\n95 3C 40\n85 3C 40\n91 3C 40\n");
             Environment.SetEnvironmentVariable("DEMOEDITOR_MIDI_IN", file);
             try
             {
@@ -98,7 +98,7 @@ namespace DemoEditor.Tests
             // the changed flag is cleared by reading
             Assert.False(midi.getMIDIValue(0, out v));
             Assert.True(midi.getMIDIValue(3, out v));
-            Assert.Equal(512 / 1023f, v, 5);
+            Assert.Equal(8192 / 16383f, v, 5);
             Assert.False(midi.getMIDIValue(4, out v));
             Assert.Equal(0.5f, v);
             // note-on with velocity 0 and note-off release

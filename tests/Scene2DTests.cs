@@ -69,6 +69,12 @@ namespace DemoEditor.Tests
             tb.render(2.5, 0.1f);
             Assert.Equal(n, d.DrawCount);
             Assert.False(none.ShowHighlighted);
+            // an opacity past 1 draws opaque
+            Function over = F("drawBitmap", 1, "bitmap.png", 7, 1.2f);
+            Rig.AddPart(tb, "d", 3, 1, 0, over);
+            tb.render(3.5, 0.1f);
+            Assert.False(over.ShowHighlighted);
+            Assert.Equal(255, Alpha(((Quad[])d.LastVertices)[0].Color));
         }
 
         [Fact]
@@ -93,6 +99,10 @@ namespace DemoEditor.Tests
             Assert.Same(tex.Texture, d.GetTexture(0));
             // blends whatever setAlphaFlag said
             Assert.True(d.RenderState.AlphaBlendEnable);
+            // an opacity below 0 draws transparent
+            Rig.AddPart(tb, "b", 1, 1, 0, F("drawBitmapZoomRotate", 1, "zoom.png", 8, -0.1f));
+            tb.render(1.5, 0.1f);
+            Assert.Equal(0, Alpha(((Quad[])d.LastVertices)[0].Color));
         }
 
         [Fact]

@@ -109,6 +109,16 @@ namespace DemoEditor.Tests
             Assert.Equal(-1f, a.M13, 4);
             Assert.Equal(10f, a.M41, 4);
             Assert.Equal(2f, a.M42, 4);
+
+            // a file with no keyframer section keeps its last object
+            Writer3DS f = new Writer3DS();
+            f.Begin(ChunkID.M3DMagic).Begin(ChunkID.ModelerData).Begin(ChunkID.NamedObject).Put("Solo").Begin(ChunkID.ObjectTriMesh)
+                .Chunk(ChunkID.TriMeshVertices, (ushort)3, 1f, 0f, 0f, 0f, 1f, 0f, 0f, 0f, 1f)
+                .Chunk(ChunkID.TriMeshFaces, (ushort)1, (short)0, (short)1, (short)2, (short)0).End().End().End().End().Save("solo.3ds");
+            TrackBar tb = Rig.Timeline;
+            Rig.AddPart(tb, "solo", 0, 1, 1, Rig.Set(Rig.Fn("Scene3D.load3DS"), 1, "solo.3ds"));
+            tb.loadScenes();
+            Assert.Equal(new[] { "Solo" }, ((Scene3D)tb.getSceneByName("solo.3ds")).Meshes.Select(m => m.Name));
         }
 
         [Fact]
@@ -166,6 +176,11 @@ namespace DemoEditor.Tests
                 Assert.Equal(new Vector3(1, 2, 3), m.Position);
             }
             Assert.Equal(Color.FromArgb(255, 0, 0), s.getMeshByName("body").Material.Diffuse);
+            // a scene with no meshes has nothing to change
+            Function empty = Rig.Set(Rig.Fn("Scene3D.changeMesh"), 0, "Scene3D", 1, "ball", 20, 1f);
+            Rig.AddPart(Rig.Timeline, "q", 1, 1, 0, empty);
+            Render(1.5);
+            Assert.False(empty.ShowHighlighted);
         }
 
         [Fact]

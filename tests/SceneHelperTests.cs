@@ -69,6 +69,12 @@ namespace DemoEditor.Tests
             tb.render(1.5, 0.1f);
             Assert.False(end.ShowHighlighted);
             Assert.Equal(screen, d.Viewport);
+            // a target the texture manager does not know is refused like one that is no target
+            Function[] unknown = { F("beginRTS", 1, "RTS_none.jpg"), F("beginRTSScreen", 1, "RTS_none.jpg") };
+            Rig.AddPart(tb, "c", 2, 1, 0, unknown);
+            tb.render(2.5, 0.1f);
+            Assert.False(unknown[0].ShowHighlighted || unknown[1].ShowHighlighted);
+            Assert.Equal(screen, d.Viewport);
         }
 
         [Fact]

@@ -68,15 +68,17 @@ namespace DemoEditor.Tests
         public void FailingFunctionIsMarkedAndTheOthersRun()
         {
             TrackBar tb = Rig.Fresh();
-            // the empty Scene3D has no meshes: moveMesh throws
-            Function move = Rig.Set(Rig.Fn("Scene3D.moveMesh"), 1, "box");
-            Rig.AddPart(tb, "p", 0, 5, 0, move, Clear(Color.Red));
+            // an effect without the technique drawBitmap sets: drawBitmap throws
+            Scene2DTests.Png("fail.png");
+            Rig.Write("fail.fx", "technique other { pass p0 { } }\n");
+            Function draw = Rig.Set(Rig.Fn("Scene2D.drawBitmap"), 1, "fail.png", 2, "fail.fx");
+            Rig.AddPart(tb, "p", 0, 5, 0, draw, Clear(Color.Red));
             tb.render(1.0, 0.01f);
-            Assert.True(move.ShowHighlighted);
+            Assert.True(draw.ShowHighlighted);
             Assert.Equal(Color.Red.ToArgb(), Rig.Device.LastClearColor.ToArgb());
-            Rig.Slot(move, 1).Unbound = true;
+            Rig.Slot(draw, 2).ValString = "";
             tb.render(1.0, 0.01f);
-            Assert.False(move.ShowHighlighted);
+            Assert.False(draw.ShowHighlighted);
         }
 
         [Fact]

@@ -40,6 +40,7 @@ namespace DemoEditor.Dialogs
                 counter++;
             }
             msgBox.ShowDialog(owner);
+            msgBox.Dispose();
             return butID;
         }
         private static void b_Click(object sender, EventArgs e)

@@ -92,6 +92,8 @@ namespace DemoEditor._3DS {
                     parseChunk(reader);
                 }
             } catch (EndOfStreamException) {
+                // A file with no keyframer section still holds its last object here.
+                addWaitingNodes();
                 reader.Close();
                 // Set only after a full read, so reload() replays only a file that has loaded.
                 this.loadedFileName = fileName;

@@ -54,6 +54,8 @@ namespace DemoEditor._3DS
                     Helper.verboseLine("Most probably the FX file doesn't exist");
                 ok = false;
             }
+            if (fileStream != null)
+                fileStream.Close();
             // Compiler messages count as failure even when FromStream did not throw.
             if (compilationErrors != null && compilationErrors != "")
             {

@@ -147,6 +147,8 @@ namespace DemoEditor._3DS
            
             // Quadratic attenuation is always zero, whichever branch ran.
             device.Lights[index].Attenuation2 = 0.0f;
+            // The values above are only kept on the light until Update commits them to the device.
+            device.Lights[index].Update();
         }
 
           /// <summary>

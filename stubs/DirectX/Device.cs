@@ -37,6 +37,8 @@ namespace Microsoft.DirectX.Direct3D
         public Color Diffuse = Color.White, Specular;
         public float Range, Falloff, Attenuation0, Attenuation1, Attenuation2, InnerConeAngle, OuterConeAngle;
         public bool Enabled;
+        // The device reads its lights' values as they are, so there is nothing left to commit.
+        public void Update() { }
     }
 
     public class Transforms

@@ -165,6 +165,7 @@ namespace Microsoft.DirectX.Direct3D
     {
         public Font(Device device, System.Drawing.Font font) { Description = font; }
         public System.Drawing.Font Description { get; private set; }
+        public void Dispose() { }
 
         // sprite stands for a D3DX sprite; the project passes null.
         public int DrawText(object sprite, string text, Point pos, Color color)
