@@ -136,7 +136,7 @@ namespace DemoEditor
         private void beginRTS(List<Parameter> parameters, double time,float deltaTime)
         {
             //check if we want a different target than the backbuffer
-            string RTSName = (string)(parameters[1].ValString);
+            string RTSName = parameters[1].ValString;
             //texture name ok, get it and begin rendering
             rtsTexture = Helper.textureManager.getTextureByName(RTSName);
             // A name the texture manager cannot find or load gives null, which is refused like a
@@ -162,7 +162,7 @@ namespace DemoEditor
         private void beginRTSScreen(List<Parameter> parameters, double time, float deltaTime)
         {
             //check if we want a different target than the backbuffer
-            string RTSName = (string)(parameters[1].ValString);
+            string RTSName = parameters[1].ValString;
             //texture name ok, get it and begin rendering
             rtsTexture = Helper.textureManager.getTextureByName(RTSName);
             if (rtsTexture == null || !rtsTexture.IsRTS)
@@ -294,11 +294,11 @@ namespace DemoEditor
             set { hint = value; }
         }
         
-        private TrackBar tb;
+        private TrackBar owner;
         public TrackBar Owner
         {
-            get { return tb; }
-            set { tb = value; }
+            get { return owner; }
+            set { owner = value; }
         }
         
         private Graphics myGraph;
@@ -323,7 +323,7 @@ namespace DemoEditor
             Function f = new Function(SceneName, Name);
             // The clone shares the trackbar owner but not the owning part, which the caller must
             // set.
-            f.Owner = tb;
+            f.Owner = owner;
             f.Unfolded = Unfolded;
             f.ShowHighlighted = ShowHighlighted;
             f.Hint = Hint;
@@ -361,7 +361,7 @@ namespace DemoEditor
                 if ((height > 0) && (width > 0))
                     graphics.FillRectangle(Configuration.getBrushForColor(Color.LightSkyBlue), left, top, width, height);
                 graphics.DrawRectangle(p, left, top, width, height);
-                Region reg = new Region((graphics.VisibleClipBounds));
+                Region previousClip = new Region(graphics.VisibleClipBounds);
                 int drawingTop = (int)top;
                 // The name is clipped so it never draws over the position bar at the top of the
                 // view.
@@ -380,14 +380,14 @@ namespace DemoEditor
                         top);
                 // The previous clip region is restored after drawing the name. The saved copy is
                 // disposed once it has been assigned back.
-                graphics.Clip = reg;
-                reg.Dispose();
+                graphics.Clip = previousClip;
+                previousClip.Dispose();
             }
             else
                 height = 0.0f;
             this.height = height;
             float totalHeight = height;
-            float top2 = top;
+            float parameterTop = top;
 
             //nice, lets render the parameters now
             if (unfolded || !isShowingUnbound)
@@ -396,8 +396,8 @@ namespace DemoEditor
                 {
                     // Each parameter is placed directly below the previous element, whose height
                     // was returned by the last render.
-                    top2 += height;
-                    height = par.render(graphics, left, top2, width,isShowingUnbound);
+                    parameterTop += height;
+                    height = par.render(graphics, left, parameterTop, width,isShowingUnbound);
                     totalHeight += height;
                 }
             }
@@ -494,14 +494,14 @@ namespace DemoEditor
         private void showDynamicParameters()
         {
             //check if changeMeshParams is wanted
-            Scene s = tb.getSceneByName((string)parameters[0].ValString);
+            Scene s = owner.getSceneByName(parameters[0].ValString);
             // The scene's type is checked by name because dynamic parameters only exist on Scene3D
             // meshes.
             if ((s == null) || (s.GetType().Name != "Scene3D"))
                 return;
 
             //2. name of the mesh
-            _3DS.MyMesh m = ((Scene3D)s).getMeshByName((string)parameters[1].ValString);
+            _3DS.MyMesh m = ((Scene3D)s).getMeshByName(parameters[1].ValString);
             List<Parameter> hlslParameters = (m != null) ? m.getHLSLParameters() : null;
             // Dynamic parameters the current mesh's effect no longer has are removed; the ones it
             // still has stay, with their values, and only new ones are added.
@@ -517,7 +517,7 @@ namespace DemoEditor
                         // The mesh's parameter objects are added directly rather than cloned, so
                         // they take this function and trackbar as owners.
                         par.OwnerFunction = this;
-                        par.Owner = tb;
+                        par.Owner = owner;
                         this.parameters.Add(par);
                     }
                 }
@@ -555,12 +555,12 @@ namespace DemoEditor
 
         public void setSceneForParameters()
         {
-            Scene s = tb.getSceneByName((string)parameters[0].ValString);
+            Scene s = owner.getSceneByName(parameters[0].ValString);
             if (s != null)
             {
-                for (int count = 0; count < parameters.Count; count++)
+                for (int i = 0; i < parameters.Count; i++)
                 {
-                    parameters[count].Scene = s;
+                    parameters[i].Scene = s;
                 }
             }
         }
@@ -568,25 +568,25 @@ namespace DemoEditor
 
         public void setParametersFromTargetObject()
         {
-            Scene s = tb.getSceneByName((string)parameters[0].ValString);
+            Scene s = owner.getSceneByName(parameters[0].ValString);
             if ((s == null) || (s.GetType().Name != "Scene3D"))
                 return;
 
             switch (name)
             {
                 case "changeMesh":
-                    _3DS.MyMesh m = ((Scene3D)s).getMeshByName((string)parameters[1].ValString);
+                    _3DS.MyMesh m = ((Scene3D)s).getMeshByName(parameters[1].ValString);
                     if (m != null)
                         m.setParameters(parameters);
                     break;
 
                 case "changeLight":
-                     _3DS.MyLight l = ((Scene3D)s).getLightByName((string)parameters[1].ValString);
+                     _3DS.MyLight l = ((Scene3D)s).getLightByName(parameters[1].ValString);
                     if (l != null)
                         l.setParameters(parameters);
                     break;
                 case "changeCamera":
-                    _3DS.Camera c = ((Scene3D)s).getCameraByName((string)parameters[1].ValString);
+                    _3DS.Camera c = ((Scene3D)s).getCameraByName(parameters[1].ValString);
                     if (c != null)
                         c.setParameters(parameters);
                     break;
@@ -689,13 +689,13 @@ namespace DemoEditor
         public void render(double timefrac, TrackBar tb, float deltaTime)
         {
             //get the scene that will be hit by this function
-            string sceneName = parameters[0].ValString;
+            string targetSceneName = parameters[0].ValString;
             // Parameter 0 always holds the scene name. Every function must have at least one
             // parameter, or indexing here throws.
-            Scene scene = tb.getSceneForFunction((string)sceneName);
+            Scene scene = tb.getSceneForFunction(targetSceneName);
             if (scene == null)
             {
-                Helper.verboseLine("Scene \"" + sceneName + "\" not found");
+                Helper.verboseLine("Scene \"" + targetSceneName + "\" not found");
                 return;
             }
             try
@@ -802,7 +802,7 @@ namespace DemoEditor
                 par.ReferencedParam = tl.getParameterForID(par.ReferencedParamID);
         }
 
-        public bool isParameterInPart(Parameter par)
+        public bool isParameterInFunction(Parameter par)
         {
             foreach (Parameter p in parameters)
             {

@@ -57,11 +57,11 @@ namespace DemoEditor
             float x = -1, y = 1, width = 2, height = 2, opacity = 1;
             int mode = 0;
 
-            if (!parameters[3].Unbound) x = (float)parameters[3].getFloatValue((float)time, deltaTime);
-            if (!parameters[4].Unbound) y = (float)parameters[4].getFloatValue((float)time, deltaTime);
-            if (!parameters[5].Unbound) width = (float)parameters[5].getFloatValue((float)time, deltaTime);
-            if (!parameters[6].Unbound) height = (float)parameters[6].getFloatValue((float)time, deltaTime);
-            if (!parameters[7].Unbound) opacity = (float)parameters[7].getFloatValue((float)time, deltaTime);
+            if (!parameters[3].Unbound) x = parameters[3].getFloatValue((float)time, deltaTime);
+            if (!parameters[4].Unbound) y = parameters[4].getFloatValue((float)time, deltaTime);
+            if (!parameters[5].Unbound) width = parameters[5].getFloatValue((float)time, deltaTime);
+            if (!parameters[6].Unbound) height = parameters[6].getFloatValue((float)time, deltaTime);
+            if (!parameters[7].Unbound) opacity = parameters[7].getFloatValue((float)time, deltaTime);
             opacity = Math.Max(0, Math.Min(1, opacity));
             // The mode is animated as a float and truncated, so 1.9 selects mode 1.
             if (!parameters[8].Unbound) mode = (int)parameters[8].getFloatValue((float)time, deltaTime);
@@ -182,12 +182,12 @@ namespace DemoEditor
             float x = 0, y = 0, radius = 1, rotation = 0, aspectRatio = 1, opacity = 1;
             int mode = 0;
 
-            if (!parameters[3].Unbound) x = (float)parameters[3].getFloatValue((float)time, deltaTime);
-            if (!parameters[4].Unbound) y = (float)parameters[4].getFloatValue((float)time, deltaTime);
-            if (!parameters[5].Unbound) radius = (float)parameters[5].getFloatValue((float)time, deltaTime);
-            if (!parameters[6].Unbound) rotation = (float)parameters[6].getFloatValue((float)time, deltaTime);
-            if (!parameters[7].Unbound) aspectRatio = (float)parameters[7].getFloatValue((float)time, deltaTime);
-            if (!parameters[8].Unbound) opacity = (float)parameters[8].getFloatValue((float)time, deltaTime);
+            if (!parameters[3].Unbound) x = parameters[3].getFloatValue((float)time, deltaTime);
+            if (!parameters[4].Unbound) y = parameters[4].getFloatValue((float)time, deltaTime);
+            if (!parameters[5].Unbound) radius = parameters[5].getFloatValue((float)time, deltaTime);
+            if (!parameters[6].Unbound) rotation = parameters[6].getFloatValue((float)time, deltaTime);
+            if (!parameters[7].Unbound) aspectRatio = parameters[7].getFloatValue((float)time, deltaTime);
+            if (!parameters[8].Unbound) opacity = parameters[8].getFloatValue((float)time, deltaTime);
             opacity = Math.Max(0, Math.Min(1, opacity));
             if (!parameters[9].Unbound) mode = (int)parameters[9].getFloatValue((float)time, deltaTime);
 
@@ -197,14 +197,14 @@ namespace DemoEditor
             // Subtracting 45 degrees puts the corners on the diagonals. With rotation 0 the angle
             // is -pi/4, so cos = 0.707 and sin = -0.707, giving an upright square of half-side
             // radius*0.707.
-            rotation = (rotation - 45f) / 180f * 3.1415927f;
+            rotation = (rotation - 45f) / 180f * (float)Math.PI;
 
             // X is divided by the screen aspect ratio and y by the parameter, so an aspect
             // parameter equal to the screen's gives a square on screen.
-            v[0] = new CustomVertex.TransformedColoredTextured(Helper.getScreenXFromUni(x - (float)Math.Cos((double)rotation) * radius / Helper.AspectRatio), Helper.getScreenYFromUni(y + (float)Math.Sin((double)rotation) * radius / aspectRatio), 0, 1, System.Drawing.Color.FromArgb((int)(opacity * 255), 255, 255, 255).ToArgb(), 0, 0);
-            v[1] = new CustomVertex.TransformedColoredTextured(Helper.getScreenXFromUni(x - (float)Math.Sin((double)rotation) * radius / Helper.AspectRatio), Helper.getScreenYFromUni(y - (float)Math.Cos((double)rotation) * radius / aspectRatio), 0, 1, System.Drawing.Color.FromArgb((int)(opacity * 255), 255, 255, 255).ToArgb(), 1, 0);
-            v[2] = new CustomVertex.TransformedColoredTextured(Helper.getScreenXFromUni(x + (float)Math.Cos((double)rotation) * radius / Helper.AspectRatio), Helper.getScreenYFromUni(y - (float)Math.Sin((double)rotation) * radius / aspectRatio), 0, 1, System.Drawing.Color.FromArgb((int)(opacity * 255), 255, 255, 255).ToArgb(), 1, 1);
-            v[3] = new CustomVertex.TransformedColoredTextured(Helper.getScreenXFromUni(x + (float)Math.Sin((double)rotation) * radius / Helper.AspectRatio), Helper.getScreenYFromUni(y + (float)Math.Cos((double)rotation) * radius / aspectRatio), 0, 1, System.Drawing.Color.FromArgb((int)(opacity * 255), 255, 255, 255).ToArgb(), 0, 1);
+            v[0] = new CustomVertex.TransformedColoredTextured(Helper.getScreenXFromUni(x - (float)Math.Cos(rotation) * radius / Helper.AspectRatio), Helper.getScreenYFromUni(y + (float)Math.Sin(rotation) * radius / aspectRatio), 0, 1, System.Drawing.Color.FromArgb((int)(opacity * 255), 255, 255, 255).ToArgb(), 0, 0);
+            v[1] = new CustomVertex.TransformedColoredTextured(Helper.getScreenXFromUni(x - (float)Math.Sin(rotation) * radius / Helper.AspectRatio), Helper.getScreenYFromUni(y - (float)Math.Cos(rotation) * radius / aspectRatio), 0, 1, System.Drawing.Color.FromArgb((int)(opacity * 255), 255, 255, 255).ToArgb(), 1, 0);
+            v[2] = new CustomVertex.TransformedColoredTextured(Helper.getScreenXFromUni(x + (float)Math.Cos(rotation) * radius / Helper.AspectRatio), Helper.getScreenYFromUni(y - (float)Math.Sin(rotation) * radius / aspectRatio), 0, 1, System.Drawing.Color.FromArgb((int)(opacity * 255), 255, 255, 255).ToArgb(), 1, 1);
+            v[3] = new CustomVertex.TransformedColoredTextured(Helper.getScreenXFromUni(x + (float)Math.Sin(rotation) * radius / Helper.AspectRatio), Helper.getScreenYFromUni(y + (float)Math.Cos(rotation) * radius / aspectRatio), 0, 1, System.Drawing.Color.FromArgb((int)(opacity * 255), 255, 255, 255).ToArgb(), 0, 1);
 
             device.SetTexture(0, tex.Texture);
             device.RenderState.SourceBlend = Blend.SourceAlpha;
@@ -289,7 +289,7 @@ namespace DemoEditor
             System.Drawing.Color col = System.Drawing.Color.Black;
 
             if (!parameters[1].Unbound) col = parameters[1].Color;
-            if (!parameters[2].Unbound) alpha = (float)parameters[2].getFloatValue((float)time, deltaTime);
+            if (!parameters[2].Unbound) alpha = parameters[2].getFloatValue((float)time, deltaTime);
 
             // Alpha at or below zero skips the draw entirely. Values above 1 are clamped so
             // FromArgb gets at most 255.
