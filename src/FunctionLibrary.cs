@@ -67,11 +67,11 @@ namespace DemoEditor
         }
 
         //"name kind default [min max]"; null when the line is wrong
-        private static Parameter parseParameter(string[] t)
+        private static Parameter parseParameter(string[] tokens)
         {
-            if (t.Length < 2)
+            if (tokens.Length < 2)
                 return null;
-            string kind = t[1];
+            string kind = tokens[1];
             bool startsUnbound = kind.EndsWith("?");
             if (startsUnbound)
                 kind = kind.Substring(0, kind.Length - 1);
@@ -80,20 +80,20 @@ namespace DemoEditor
             {
                 case "float":
                     float value = 0, min = 0, max = 1;
-                    if (t.Length > 2 && !Helper.parseFloat(t[2], out value))
+                    if (tokens.Length > 2 && !Helper.parseFloat(tokens[2], out value))
                         return null;
-                    if (t.Length > 4 && (!Helper.parseFloat(t[3], out min) || !Helper.parseFloat(t[4], out max)))
+                    if (tokens.Length > 4 && (!Helper.parseFloat(tokens[3], out min) || !Helper.parseFloat(tokens[4], out max)))
                         return null;
-                    p = new Parameter(t[0], value);
+                    p = new Parameter(tokens[0], value);
                     p.Min = min;
                     p.Max = max;
                     break;
                 case "color":
                     byte[] c = { 0, 0, 0, 255 };
-                    for (int i = 0; i < 4 && i + 2 < t.Length; i++)
-                        if (!byte.TryParse(t[i + 2], out c[i]))
+                    for (int i = 0; i < 4 && i + 2 < tokens.Length; i++)
+                        if (!byte.TryParse(tokens[i + 2], out c[i]))
                             return null;
-                    p = new Parameter(t[0], c[0], c[1], c[2], c[3]);
+                    p = new Parameter(tokens[0], c[0], c[1], c[2], c[3]);
                     break;
                 case "texture":
                 case "string":
@@ -102,8 +102,8 @@ namespace DemoEditor
                 case "mesh":
                 case "light":
                 case "camera":
-                    string s = (t.Length > 2 && t[2] != "\"\"") ? t[2] : "";
-                    p = new Parameter(t[0], kind, s);
+                    string s = (tokens.Length > 2 && tokens[2] != "\"\"") ? tokens[2] : "";
+                    p = new Parameter(tokens[0], kind, s);
                     break;
                 default:
                     return null;

@@ -255,7 +255,7 @@ namespace DemoEditor
             }
 
             List<MyMesh> retMeshes = new List<MyMesh>();
-            List<MyMesh> tmpList;
+            List<MyMesh> termMeshes;
             // Splitting with a capturing group keeps the '+' and '-' separators in the result, so
             // the loop can read them as operators. For "wall+floor-floor2", Split gives "wall",
             // "+", "floor", "-", "floor2". The set is built left to right: walls, then floors are
@@ -275,12 +275,12 @@ namespace DemoEditor
                 // Each term matches by substring, not by exact name, so "box" also picks up
                 // "box01" and "bigbox". With a leading '#' the term is matched against material
                 // names instead.
-                tmpList = getMeshesByNameSingle(s);
+                termMeshes = getMeshesByNameSingle(s);
 
                 // now process the resulting list
                 if (curOperator == "+")
                 {
-                    foreach (MyMesh m in tmpList)
+                    foreach (MyMesh m in termMeshes)
                     {
                         if (!retMeshes.Contains(m))
                         {
@@ -290,7 +290,7 @@ namespace DemoEditor
                 }
                 else
                 {
-                    foreach (MyMesh m in tmpList)
+                    foreach (MyMesh m in termMeshes)
                     {
                         if (retMeshes.Contains(m))
                         {
@@ -475,7 +475,7 @@ namespace DemoEditor
             {
                 technique = parameters[2].ValString;
             }
-            string name = "";
+            string previousMaterialName = "";
             // Material batching is passed down as the last argument. It is true only when this
             // mesh's material name differs from the previous mesh's. Grouping meshes by material
             // keeps the number of material changes low. The first mesh always gets true, unless
@@ -484,8 +484,8 @@ namespace DemoEditor
             {
                 // This reads Material.Name with no null check, so every mesh in the scene must
                 // have a material when it is rendered.
-                meshes[i].render((float)time, technique, false, meshes[i].Material.Name.CompareTo(name) != 0);
-                name = meshes[i].Material.Name;
+                meshes[i].render((float)time, technique, false, meshes[i].Material.Name.CompareTo(previousMaterialName) != 0);
+                previousMaterialName = meshes[i].Material.Name;
             }
         }
 
@@ -576,31 +576,31 @@ namespace DemoEditor
 
             foreach (MyMesh mesh in meshes)
             {
-                if (!parameters[2].Unbound) { mesh.EffectName = parameters[2].ValString; }
+                if (!parameters[(int)Parameter.VertexParam.EFFECT].Unbound) { mesh.EffectName = parameters[(int)Parameter.VertexParam.EFFECT].ValString; }
                 if (mesh.Material != null)
                 {
-                    if (!parameters[3].Unbound) { mesh.Material.Ambient = parameters[3].Color; }
-                    if (!parameters[5].Unbound) { mesh.Material.Specular = parameters[5].Color; }
-                    if (!parameters[6].Unbound) { mesh.Material.Glossiness = parameters[6].getFloatValue((float)time, deltaTime); }
-                    if (!parameters[7].Unbound) { mesh.Material.Shininess = parameters[7].getFloatValue((float)time, deltaTime); }
-                    if (!parameters[8].Unbound) { mesh.Material.Opacity = parameters[8].getFloatValue((float)time, deltaTime); }
+                    if (!parameters[(int)Parameter.VertexParam.AMBIENT_COLOR].Unbound) { mesh.Material.Ambient = parameters[(int)Parameter.VertexParam.AMBIENT_COLOR].Color; }
+                    if (!parameters[(int)Parameter.VertexParam.SPECULAR_COLOR].Unbound) { mesh.Material.Specular = parameters[(int)Parameter.VertexParam.SPECULAR_COLOR].Color; }
+                    if (!parameters[(int)Parameter.VertexParam.GLOSSINESS].Unbound) { mesh.Material.Glossiness = parameters[(int)Parameter.VertexParam.GLOSSINESS].getFloatValue((float)time, deltaTime); }
+                    if (!parameters[(int)Parameter.VertexParam.SHININESS].Unbound) { mesh.Material.Shininess = parameters[(int)Parameter.VertexParam.SHININESS].getFloatValue((float)time, deltaTime); }
+                    if (!parameters[(int)Parameter.VertexParam.OPACITY].Unbound) { mesh.Material.Opacity = parameters[(int)Parameter.VertexParam.OPACITY].getFloatValue((float)time, deltaTime); }
                     // Diffuse alpha is taken from the opacity at this point. A new opacity in
                     // parameter 8 must be applied first, so it lands in this same call. Opacity
                     // 0.5 gives alpha 127.
-                    if (!parameters[4].Unbound) { mesh.Material.Diffuse = System.Drawing.Color.FromArgb((int)(mesh.Material.Opacity * 255), parameters[4].Color.R, parameters[4].Color.G, parameters[4].Color.B); }
+                    if (!parameters[(int)Parameter.VertexParam.DIFFUSE_COLOR].Unbound) { mesh.Material.Diffuse = System.Drawing.Color.FromArgb((int)(mesh.Material.Opacity * 255), parameters[(int)Parameter.VertexParam.DIFFUSE_COLOR].Color.R, parameters[(int)Parameter.VertexParam.DIFFUSE_COLOR].Color.G, parameters[(int)Parameter.VertexParam.DIFFUSE_COLOR].Color.B); }
                     // A flag parameter is true only when it equals exactly 1. Any other value,
                     // such as 2, gives false.
-                    if (!parameters[9].Unbound) { mesh.Material.TwoSided = parameters[9].ValFloat == 1; }
-                    if (!parameters[10].Unbound) { mesh.Material.BumpMap = Helper.textureManager.getTextureByName(parameters[10].ValString); }
-                    if (!parameters[11].Unbound) { mesh.Material.ReflectionMap = Helper.textureManager.getTextureByName(parameters[11].ValString); }
-                    if (!parameters[12].Unbound) { mesh.Material.Texture0 = Helper.textureManager.getTextureByName(parameters[12].ValString); }
-                    if (!parameters[13].Unbound) { mesh.Material.Texture1 = Helper.textureManager.getTextureByName(parameters[13].ValString); }
-                    if (!parameters[14].Unbound) { mesh.Material.Texture2 = Helper.textureManager.getTextureByName(parameters[14].ValString); }
-                    if (!parameters[15].Unbound) { mesh.Material.Texture3 = Helper.textureManager.getTextureByName(parameters[15].ValString); }
-                    if (!parameters[16].Unbound) { mesh.Material.Texture4 = Helper.textureManager.getTextureByName(parameters[16].ValString); }
-                    if (!parameters[17].Unbound) { mesh.Material.Texture5 = Helper.textureManager.getTextureByName(parameters[17].ValString); }
-                    if (!parameters[18].Unbound) { mesh.Material.Texture6 = Helper.textureManager.getTextureByName(parameters[18].ValString); }
-                    if (!parameters[19].Unbound) { mesh.Material.Texture7 = Helper.textureManager.getTextureByName(parameters[19].ValString); }
+                    if (!parameters[(int)Parameter.VertexParam.TWO_SIDED].Unbound) { mesh.Material.TwoSided = parameters[(int)Parameter.VertexParam.TWO_SIDED].ValFloat == 1; }
+                    if (!parameters[(int)Parameter.VertexParam.BUMP_MAP].Unbound) { mesh.Material.BumpMap = Helper.textureManager.getTextureByName(parameters[(int)Parameter.VertexParam.BUMP_MAP].ValString); }
+                    if (!parameters[(int)Parameter.VertexParam.REFLECTION_MAP].Unbound) { mesh.Material.ReflectionMap = Helper.textureManager.getTextureByName(parameters[(int)Parameter.VertexParam.REFLECTION_MAP].ValString); }
+                    if (!parameters[(int)Parameter.VertexParam.TEXTURE0].Unbound) { mesh.Material.Texture0 = Helper.textureManager.getTextureByName(parameters[(int)Parameter.VertexParam.TEXTURE0].ValString); }
+                    if (!parameters[(int)Parameter.VertexParam.TEXTURE1].Unbound) { mesh.Material.Texture1 = Helper.textureManager.getTextureByName(parameters[(int)Parameter.VertexParam.TEXTURE1].ValString); }
+                    if (!parameters[(int)Parameter.VertexParam.TEXTURE2].Unbound) { mesh.Material.Texture2 = Helper.textureManager.getTextureByName(parameters[(int)Parameter.VertexParam.TEXTURE2].ValString); }
+                    if (!parameters[(int)Parameter.VertexParam.TEXTURE3].Unbound) { mesh.Material.Texture3 = Helper.textureManager.getTextureByName(parameters[(int)Parameter.VertexParam.TEXTURE3].ValString); }
+                    if (!parameters[(int)Parameter.VertexParam.TEXTURE4].Unbound) { mesh.Material.Texture4 = Helper.textureManager.getTextureByName(parameters[(int)Parameter.VertexParam.TEXTURE4].ValString); }
+                    if (!parameters[(int)Parameter.VertexParam.TEXTURE5].Unbound) { mesh.Material.Texture5 = Helper.textureManager.getTextureByName(parameters[(int)Parameter.VertexParam.TEXTURE5].ValString); }
+                    if (!parameters[(int)Parameter.VertexParam.TEXTURE6].Unbound) { mesh.Material.Texture6 = Helper.textureManager.getTextureByName(parameters[(int)Parameter.VertexParam.TEXTURE6].ValString); }
+                    if (!parameters[(int)Parameter.VertexParam.TEXTURE7].Unbound) { mesh.Material.Texture7 = Helper.textureManager.getTextureByName(parameters[(int)Parameter.VertexParam.TEXTURE7].ValString); }
                 }
                 else
                 {
@@ -608,9 +608,9 @@ namespace DemoEditor
                 }
 
                 // move meshes if we need to
-                if (!parameters[20].Unbound && !parameters[21].Unbound && !parameters[22].Unbound)
+                if (!parameters[(int)Parameter.VertexParam.POSITION_X].Unbound && !parameters[(int)Parameter.VertexParam.POSITION_Y].Unbound && !parameters[(int)Parameter.VertexParam.POSITION_Z].Unbound)
                 {
-                    mesh.Position = new Vector3(parameters[20].getFloatValue((float)time, deltaTime), parameters[21].getFloatValue((float)time, deltaTime), parameters[22].getFloatValue((float)time, deltaTime));
+                    mesh.Position = new Vector3(parameters[(int)Parameter.VertexParam.POSITION_X].getFloatValue((float)time, deltaTime), parameters[(int)Parameter.VertexParam.POSITION_Y].getFloatValue((float)time, deltaTime), parameters[(int)Parameter.VertexParam.POSITION_Z].getFloatValue((float)time, deltaTime));
                 }
             }
         }
@@ -871,11 +871,11 @@ namespace DemoEditor
             }
 
             // invert the parent transformation so the glued children keep their placement
-            Matrix tr = parent.getParentTransformation((float)time);
+            Matrix parentInverse = parent.getParentTransformation((float)time);
             // The inverse is taken once, at this moment. Every child glued in this call stores the
             // same inverse, so each keeps its world placement as it starts to follow the parent
             // from now on.
-            tr.Invert();
+            parentInverse.Invert();
             foreach (MyMesh m in meshesChild)
             {
                 // A mesh is never glued to itself. A mesh that already has a parent, including a
@@ -888,7 +888,7 @@ namespace DemoEditor
                     if ((m.Position - parent.Position).Length() < radius)
                     {
                         m.Parent = parent;
-                        m.LocalKatamariInv = tr;
+                        m.LocalKatamariInv = parentInverse;
                         parent.addChild(m);
                     }
                 }
@@ -947,11 +947,11 @@ namespace DemoEditor
             }
 
             // Parameter 2 is read without an Unbound check.
-            float dist = parameters[2].getFloatValue((float)time, deltaTime);
+            float factor = parameters[2].getFloatValue((float)time, deltaTime);
 
             foreach (MyMesh m in meshes)
             {
-                m.roll(dist);
+                m.roll(factor);
             }
         }
         #endregion
@@ -960,13 +960,13 @@ namespace DemoEditor
             loader3DS.reload();
         }
 
-        private void addUsedFile(List<String> usedFiles, String s)
+        private void addUsedFile(List<String> usedFiles, String fileName)
         {
             // Each name is listed once, even when several materials or slots share a texture. The
             // list is shared across calls, so multiple scenes can add to it.
-            if (!usedFiles.Contains(s))
+            if (!usedFiles.Contains(fileName))
             {
-                usedFiles.Add(s);
+                usedFiles.Add(fileName);
             }
         }
 
