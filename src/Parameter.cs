@@ -194,17 +194,17 @@ namespace DemoEditor
             if (s == null)
                 return 0;
             //the spectrum has 256 bands
-            int l = Math.Max(0, Math.Min(255, soundLeft));
-            int r = Math.Max(l, Math.Min(255, soundRight));
-            float top = (soundTop > soundBottom) ? soundTop : soundBottom + 0.001f;
+            int leftIndex = Math.Max(0, Math.Min(255, soundLeft));
+            int rightIndex = Math.Max(leftIndex, Math.Min(255, soundRight));
+            float topLevel = (soundTop > soundBottom) ? soundTop : soundBottom + 0.001f;
             switch (mode)
             {
                 case FloatMode.AVERAGE:
-                    return s.getAverage(l, r, soundBottom, top);
+                    return s.getAverage(leftIndex, rightIndex, soundBottom, topLevel);
                 case FloatMode.TRIGGERED:
-                    return s.getTriggeredLevel(Math.Max(threshold, 0.001f), l, r, Math.Max(fallTime, 0.001f), deltaTime, ref soundState);
+                    return s.getTriggeredLevel(Math.Max(threshold, 0.001f), leftIndex, rightIndex, Math.Max(fallTime, 0.001f), deltaTime, ref soundState);
                 default:
-                    return s.getFilteredLevel(l, r, soundBottom, top, ref soundState);
+                    return s.getFilteredLevel(leftIndex, rightIndex, soundBottom, topLevel, ref soundState);
             }
         }
 
@@ -798,14 +798,14 @@ namespace DemoEditor
         {
             string s = ask("Sound level of " + name + ":\nband left right (0 .. 255), levels bottom top (0 .. 1),\nthreshold and fall time in seconds (triggered level)",
                 name, soundLeft + " " + soundRight + " " + soundBottom + " " + soundTop + " " + threshold + " " + fallTime, screen);
-            string[] t = s.Split(new char[] { ' ', '\t', ';' }, StringSplitOptions.RemoveEmptyEntries);
-            float[] v = new float[6];
-            if (t.Length != 6)
+            string[] entries = s.Split(new char[] { ' ', '\t', ';' }, StringSplitOptions.RemoveEmptyEntries);
+            float[] numbers = new float[6];
+            if (entries.Length != 6)
                 return false;
             for (int i = 0; i < 6; i++)
-                if (!Helper.parseFloat(t[i], out v[i]))
+                if (!Helper.parseFloat(entries[i], out numbers[i]))
                     return false;
-            setSound(m, (int)v[0], (int)v[1], v[2], v[3], v[4], v[5]);
+            setSound(m, (int)numbers[0], (int)numbers[1], numbers[2], numbers[3], numbers[4], numbers[5]);
             unbound = false;
             return true;
         }
