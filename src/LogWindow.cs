@@ -189,8 +189,8 @@ namespace DemoEditor
         {
             // -20 is GWL_EXSTYLE. Both WS_EX_LAYERED (0x80000) and WS_EX_TRANSPARENT (0x20) are
             // cleared first, so each branch sets exactly its own bits.
-            uint transparencyFix = GetWindowLong(Handle, -20);
-            transparencyFix = transparencyFix & (uint.MaxValue ^ (0x80000 | 0x20));
+            uint exStyle = GetWindowLong(Handle, -20);
+            exStyle = exStyle & (uint.MaxValue ^ (0x80000 | 0x20));
             active = !active;
             setTitle();
             if (!active)
@@ -198,17 +198,17 @@ namespace DemoEditor
                 // Inactive means fully opaque but transparent to the mouse, so clicks pass through
                 // to the window beneath.
                 this.Opacity = 1.0;
-                transparencyFix = transparencyFix | 0x20 | 0x80000;
+                exStyle = exStyle | 0x20 | 0x80000;
             }
             else
             {
                 this.Opacity = 0.65;
                 // Active means layered only, so the window takes clicks again at 0.65 opacity.
-                transparencyFix = transparencyFix | 0x80000;
+                exStyle = exStyle | 0x80000;
             }
             // Opacity is assigned before this write, so these style bits are the ones left in
             // place.
-            SetWindowLong(Handle, -20, transparencyFix);
+            SetWindowLong(Handle, -20, exStyle);
             return active;
         }
 

@@ -33,7 +33,7 @@ namespace DemoEditor
         /// Signature of the callback winmm calls for each input event; it runs on a winmm thread,
         /// not the UI thread.
         /// </summary>
-        public delegate void MidiInProc(IntPtr lphMidiIn, uint wMsg, IntPtr dwInstance, IntPtr dwParam1, IntPtr dwParam2);
+        public delegate void MidiInProc(IntPtr hMidiIn, uint wMsg, IntPtr dwInstance, IntPtr dwParam1, IntPtr dwParam2);
 
         #endregion
 
@@ -80,7 +80,7 @@ namespace DemoEditor
         /// Called by winmm on its own thread; a knob value and its changed flag are written and
         /// read together under a lock on knobValues.
         /// </summary>
-        private void mip(System.IntPtr lphMidiIn, uint wMsg, System.IntPtr dwInstance, System.IntPtr dwParam1, System.IntPtr dwParam2)
+        private void mip(System.IntPtr hMidiIn, uint wMsg, System.IntPtr dwInstance, System.IntPtr dwParam1, System.IntPtr dwParam2)
         {
             switch (wMsg)
             {

@@ -97,32 +97,31 @@ namespace DemoEditor
 				freqs.Clear();
 			}
 
-			DEVMODE1 dm = new DEVMODE1();
+			DEVMODE dm = new DEVMODE();
 			dm.dmDeviceName = new string ( new char[32] );
 			dm.dmFormName = new string ( new char[32] );
 			// Windows reads dmSize to learn the layout of the structure it fills.
 			dm.dmSize = (short)Marshal.SizeOf( dm );
 
 			int i = 0;
-			bool result;
-			int widthPrev = 0;
-			int heightPrev = 0;
+			int modeWidth = 0;
+			int modeHeight = 0;
 			// Each key packs a resolution as width<<12|height, so the sorted list orders by width,
 			// then height; heights must stay below 4096. For 1920x1080 the key is 7864320|1080 =
 			// 7865400, unpacked below by >>12 and &0xFFF.
 			SortedList<int,string> resList = new SortedList<int,string>();
-			while ((result = EnumDisplaySettings(null, i, ref dm)) != false) {
+			while (EnumDisplaySettings(null, i, ref dm)) {
 				if (dm.dmBitsPerPel >= 24) {
 					if (width == 0 || width == dm.dmPelsWidth) {
 						if (height == 0 || height == dm.dmPelsHeight) {
 							Helper.verboseLine("Mode " + i + ": " + dm.dmPelsWidth + "x" + dm.dmPelsHeight + " x" + dm.dmBitsPerPel + " @" + dm.dmDisplayFrequency);
 							if (width == 0) {
-								widthPrev = dm.dmPelsWidth;
-								heightPrev = dm.dmPelsHeight;
+								modeWidth = dm.dmPelsWidth;
+								modeHeight = dm.dmPelsHeight;
 								// The same resolution is reported once per bit depth and refresh
 								// rate, so it is listed only once.
-								if (!resList.ContainsValue("" + widthPrev + "x" + heightPrev)) 
-									resList.Add(widthPrev<<12|heightPrev,"" + widthPrev + "x" + heightPrev);
+								if (!resList.ContainsValue("" + modeWidth + "x" + modeHeight)) 
+									resList.Add(modeWidth<<12|modeHeight,"" + modeWidth + "x" + modeHeight);
 							}
 							else {
 								// Freq
@@ -191,7 +190,7 @@ namespace DemoEditor
 		}
 
 		[DllImport("user32.dll")]
-		public static extern bool EnumDisplaySettings (string deviceName, int modeNum, ref DEVMODE1 devMode );
+		public static extern bool EnumDisplaySettings (string deviceName, int modeNum, ref DEVMODE devMode );
 
 		private void buttonCancel_Click(object sender, EventArgs e)
 		{
@@ -232,13 +231,13 @@ namespace DemoEditor
 			tb.startUpDX(null);
 
 			// LoadProject()
-			List<Function> clipboardManiac = new List<Function>();
-			string clipboardDude = "";
-			Form1.openProject("*.sqp",tb,clipboardManiac,ref clipboardDude);
-			if (clipboardDude!="") 
+			List<Function> library = new List<Function>();
+			string musicFile = "";
+			Form1.openProject("*.sqp",tb,library,ref musicFile);
+			if (musicFile!="") 
 			{
 				mySound = new Sound("");
-				mySound.load(clipboardDude);
+				mySound.load(musicFile);
 				mySound.start();
 			}
 
@@ -277,8 +276,7 @@ namespace DemoEditor
 if (GetAsyncKeyState(Keys.Escape)!=0) playing=false;
 
 				// record fps
-				double dFPS = tb.DxEngine.getFPS();
-				Helper.verboseLine(dFPS.ToString("F0")+"fps @ "+Helper.getTimeString(tb.CurrentPosition,2)+"sec");
+				Helper.verboseLine(tb.DxEngine.getFPS().ToString("F0")+"fps @ "+Helper.getTimeString(tb.CurrentPosition,2)+"sec");
 
 				// exit when done
 				if (mySound!=null) {

@@ -26,11 +26,11 @@ namespace DemoEditor.Dialogs
             int curY = msgBox.labelMessage.Location.Y + msgBox.labelMessage.Height;
             int counter = 0;
             Button b;
-            foreach (string but in buttons)
+            foreach (string buttonText in buttons)
             {
                 b = new Button();
                 b.AutoSize = true;
-                b.Text = but;
+                b.Text = buttonText;
                 b.Parent = msgBox;
                 b.Click += new EventHandler(b_Click);
                 b.Location = new Point(0, curY);

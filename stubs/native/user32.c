@@ -5,7 +5,7 @@
 #include <X11/keysym.h>
 #include <string.h>
 
-/* Win32 DEVMODE (ANSI) as src/DEVMODE1.cs lays it out. */
+/* Win32 DEVMODE (ANSI) as src/DEVMODE.cs lays it out. */
 typedef struct {
     char dmDeviceName[32];
     short dmSpecVersion, dmDriverVersion, dmSize, dmDriverExtra;
@@ -16,7 +16,7 @@ typedef struct {
     int dmBitsPerPel, dmPelsWidth, dmPelsHeight, dmDisplayFlags, dmDisplayFrequency;
     int dmICMMethod, dmICMIntent, dmMediaType, dmDitherType, dmReserved1, dmReserved2,
         dmPanningWidth, dmPanningHeight;
-} DEVMODE1;
+} DEVMODE;
 
 static Display *display;
 
@@ -27,7 +27,7 @@ static Display *getDisplay(void)
 }
 
 /* Mode 0 is the X screen's current mode; there are no others. */
-int EnumDisplaySettings(const char *deviceName, int modeNum, DEVMODE1 *dm)
+int EnumDisplaySettings(const char *deviceName, int modeNum, DEVMODE *dm)
 {
     Display *d = getDisplay();
     if (!d || !dm || modeNum != 0) return 0;

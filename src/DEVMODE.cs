@@ -7,7 +7,7 @@ namespace DemoEditor
     /// bit depth, size and refresh rate of each display mode from it.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
-    public struct DEVMODE1
+    public struct DEVMODE
     {
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
         public string dmDeviceName;
