@@ -227,10 +227,10 @@ namespace DemoEditor
             Helper.verboseLine("Backbuffer format:");
             // The back buffer and depth surface descriptions are logged for diagnosis.
             // Both surface references are released again, since a reset fails while any is held.
-            SurfaceDescription sd;
+            SurfaceDescription backBufferDescription;
             using (Surface backBuffer = device.GetBackBuffer(0, 0, BackBufferType.Mono))
-                sd = backBuffer.Description;
-            Helper.verbose(sd.ToString());
+                backBufferDescription = backBuffer.Description;
+            Helper.verbose(backBufferDescription.ToString());
             Helper.verboseLine("Depth/stencil buffer format:");
             using (Surface depthStencil = device.DepthStencilSurface)
                 Helper.verbose(depthStencil.Description.ToString());

@@ -35,8 +35,8 @@ namespace DemoEditor
                 // Trailer layout at the end of the file: start offset, file count, then the
                 // signature in the last four bytes, all little-endian.
                 fs.Seek(-4, SeekOrigin.End);
-                UInt32 flag = reader.ReadUInt32();
-                if (flag == 1347507028) // pack signature in bytes, LSB
+                UInt32 signature = reader.ReadUInt32();
+                if (signature == 1347507028) // pack signature in bytes, LSB
                 {
                     Helper.verboseLine("Packed format");
                     UInt32 numFiles, start;

@@ -111,13 +111,13 @@ namespace DemoEditor {
         /// gives "1:15.25".
         /// </summary>
         public static string getTimeString(float time, int digits) {
-            string addString;
+            string fractionString;
             if (digits > 0) {
                 double factor = Math.Pow(10, digits);
                 // The fraction is cut off, not rounded, and padded to the requested width; 0.05
                 // with 2 digits gives "05".
-                addString = "" + Math.Truncate((time * factor) % factor);
-                return "" + Math.Truncate(time / 60) + ":" + Math.Truncate(((time % 60) / 10)) + "" + Math.Truncate(((time % 60) % 10)) + "." + addString.PadLeft(digits, '0');
+                fractionString = "" + Math.Truncate((time * factor) % factor);
+                return "" + Math.Truncate(time / 60) + ":" + Math.Truncate(((time % 60) / 10)) + "" + Math.Truncate(((time % 60) % 10)) + "." + fractionString.PadLeft(digits, '0');
             } else {
                 return "" + Math.Truncate(time / 60) + ":" + Math.Truncate(((time % 60) / 10)) + "" + Math.Truncate(((time % 60) % 10));
             }
@@ -125,11 +125,11 @@ namespace DemoEditor {
 
         public static void verbose(string msg) {
             if (verboseFlag) {
-                char[] c = { '\r', '\n' };
+                char[] crlf = { '\r', '\n' };
                 // Both steps together turn every line break into CRLF without doubling existing
                 // CRLF pairs.
-                msg = msg.Replace(new string(c), new string('\n', 1));
-                msg = msg.Replace(new string('\n', 1), new string(c));
+                msg = msg.Replace(new string(crlf), new string('\n', 1));
+                msg = msg.Replace(new string('\n', 1), new string(crlf));
                 float elapsedSeconds = (float)localStopwatch.ElapsedMilliseconds / 1000.0f;
                 // A timestamp is added only at the start of a line, so several calls can build one
                 // timestamped line.
@@ -262,7 +262,7 @@ namespace DemoEditor {
         public static float getRandomFloat() {
             // Divides by int.MaxValue, and Next() never returns that value, so the result is at
             // least 0 and below 1.
-            return ((float)localRandom.Next()) / ((float)2147483647);
+            return ((float)localRandom.Next()) / ((float)int.MaxValue);
         }
         public static bool parseFloat(string s, out float f) {
             // Both '.' and ',' are read as the decimal separator, so a thousands separator cannot

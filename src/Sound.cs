@@ -177,8 +177,8 @@ namespace DemoEditor
             if (channel == null) return 0;
             //can't get to linear frequency because of encapsulation...
             //so i use the parabolic approach of matching with max freq at index 256 and min at 0
-            float sinval = (float)index / (float)SPECTRUMSIZE;
-            return sinval*sinval*(getSampleRate() / 2f);
+            float fraction = (float)index / (float)SPECTRUMSIZE;
+            return fraction*fraction*(getSampleRate() / 2f);
         }
 
         public float getIndexForFrequency(float freq)
@@ -189,9 +189,9 @@ namespace DemoEditor
             // The frequency is first mapped linearly to a bin, then square-rooted. At 44100 Hz the
             // bin width is about 86.13 Hz, so 5512.5 Hz gives bin 64, and sqrt(64/256) * 256 gives
             // index 128. The integer cast truncates to whole bins.
-            int frequ = (int)(freq / ((getSampleRate() / 2f) / SPECTRUMSIZE));
-            float sinval = (float)frequ / (float)SPECTRUMSIZE;
-            return (float)Math.Sqrt(sinval)*SPECTRUMSIZE;
+            int bin = (int)(freq / ((getSampleRate() / 2f) / SPECTRUMSIZE));
+            float fraction = (float)bin / (float)SPECTRUMSIZE;
+            return (float)Math.Sqrt(fraction)*SPECTRUMSIZE;
         }
 
         /// <summary>
@@ -357,12 +357,11 @@ namespace DemoEditor
         public float getClosestTick(float pos)
         {
             float closestFloat = -10000;
-            foreach (float f in ticks)
+            foreach (float tick in ticks)
             {
-                float curFloat = (float)f;
-                if (Math.Abs(curFloat - pos) < Math.Abs(closestFloat - pos))
+                if (Math.Abs(tick - pos) < Math.Abs(closestFloat - pos))
                 {
-                    closestFloat = curFloat;
+                    closestFloat = tick;
                 }
             }
             if (closestFloat < 0) return pos;
@@ -379,8 +378,7 @@ namespace DemoEditor
             bw.Write(ticks.Count);
             for (int i = 0; i < ticks.Count; i++)
             {
-                float curTick = (float)ticks[i];
-                bw.Write(curTick);
+                bw.Write(ticks[i]);
             }
         }
 

@@ -28,8 +28,8 @@ namespace DemoEditor {
                 BinaryReader r = new BinaryReader(str);
                 // The file starts with the template count, followed by that many parts in
                 // sequence.
-                int number = r.ReadInt32();
-                for (int i = 0 ; i < number ; i++) {
+                int templateCount = r.ReadInt32();
+                for (int i = 0 ; i < templateCount ; i++) {
                     Part new_part = new Part("", 0F , 0F);
                     new_part.loadFromFile(r, fctLibrary);
                     templates.Add(new_part);
@@ -99,17 +99,17 @@ namespace DemoEditor {
         /// </summary>
         public void copyToPart(Part destination, int index) {
             Dictionary<Parameter, Parameter> oldParam2newParam = new Dictionary<Parameter, Parameter>();
-            List<Function> newLib = new List<Function>();
+            List<Function> newFunctions = new List<Function>();
             foreach (Function f in templates[index].Functions) {
-                Function key = f.clone(oldParam2newParam);
-                newLib.Add(key);
-                destination.addFunction(key);
+                Function newFunction = f.clone(oldParam2newParam);
+                newFunctions.Add(newFunction);
+                destination.addFunction(newFunction);
             }
 
             // Only the newly added functions are translated; functions already on the destination
             // keep their references.
             foreach (Function f in destination.Functions) {
-                if (newLib.Contains(f)) {
+                if (newFunctions.Contains(f)) {
                     f.translateReferences(oldParam2newParam);
                 }
             }

@@ -137,7 +137,6 @@ namespace DemoEditor
             if (!isRTS)
             {
                 str = FileSystem.getStreamForFilename("data\\" + name);
-                uint offset = FileSystem.getOffsetForFilename("data\\" + name);
 
                 try
                 {
