@@ -43,7 +43,7 @@ namespace DemoEditor._3DS {
         /// Which node tag chunk came last. It decides how the node header is resolved and how
         /// position keys are routed.
         /// </summary>
-        private ChunkID lastAnimationTarget;
+        private ChunkID lastNodeTag;
         private Node animationTarget;
         private Node lastParsedNode;
         /// <summary>
@@ -137,13 +137,13 @@ namespace DemoEditor._3DS {
         }
 
         /// <summary>
-        /// Despite its name, this reads a signed 32-bit value, widened to long.
+        /// Reads a signed 32-bit value, widened to long.
         /// </summary>
-        private long readLong(BinaryReader r) {
+        private long readInt(BinaryReader r) {
             return r.ReadInt32();
         }
 
-        private uint readULong(BinaryReader r) {
+        private uint readUInt(BinaryReader r) {
             return r.ReadUInt32();
         }
 
@@ -259,7 +259,7 @@ namespace DemoEditor._3DS {
         /// </summary>
         private ChunkID readChunk(BinaryReader r, ref uint chunkLength) {
             ChunkID id = (ChunkID)readUShort(r);
-            chunkLength = readULong(r);
+            chunkLength = readUInt(r);
             return id;
         }
 
@@ -269,7 +269,7 @@ namespace DemoEditor._3DS {
         /// </summary>
         private ChunkID readChunk(BinaryReader r) {
             ChunkID id = (ChunkID)readUShort(r);
-            readULong(r);
+            readUInt(r);
             return id;
         }
 
@@ -306,7 +306,7 @@ namespace DemoEditor._3DS {
 
             // needed
             ushort numVerts, numFaces, numKeys, i;
-            short scrapShort;
+            short keyFrame;
             uint chunkLength = 0;
             // Saved before the header so the default case can jump over the whole chunk, header
             // included.
@@ -314,7 +314,7 @@ namespace DemoEditor._3DS {
             ChunkID id  = readChunk(r, ref chunkLength);
             Vector3 scrapV3;
             float scrapFloat;           
-            MyMaterial tempMaterial2;
+            MyMaterial meshMaterial;
             MyTexture tempTexture;
                                     
             int hierarchyLevel;
@@ -322,7 +322,7 @@ namespace DemoEditor._3DS {
             switch (id) {
                 #region known but uninteresting chunks
                 case ChunkID.Version:               // v version of the .3DS file format
-                    readULong(r);                   // note: if 3 or lower, then no edit window chunk
+                    readUInt(r);                   // note: if 3 or lower, then no edit window chunk
                     break;
                 case ChunkID.MasterScale:           // v master scale factor
                     readFloat(r);
@@ -368,7 +368,7 @@ namespace DemoEditor._3DS {
                 case ChunkID.TriMeshMaterial:       // ok mesh uses material
                     // Only one material per mesh is kept. A material that covers fewer faces than
                     // the mesh has stops the load, and the face list itself is skipped.
-                    tempMaterial2 = owner.getMaterialByName(readString(r));
+                    meshMaterial = owner.getMaterialByName(readString(r));
                     numFaces = readUShort(r);
                     if (numFaces < tempMesh.getFaceCount()) {
                         Helper.errorExit("Multiple materials per mesh are not supported");
@@ -376,7 +376,7 @@ namespace DemoEditor._3DS {
                     for (i = 0; i < numFaces; i++) {
                         readShort(r);
                     }
-                    tempMesh.Material = tempMaterial2;
+                    tempMesh.Material = meshMaterial;
                     break;
                 case ChunkID.TriMeshTextureVertices:// ok mesh is texture mapped
                     numVerts = readUShort(r);
@@ -391,7 +391,7 @@ namespace DemoEditor._3DS {
                     // face count.
                     for (i = 0; i < tempMesh.getFaceCount(); i++)
                     {
-						tempMesh.setFaceSmoothGroup(i, readLong(r));
+						tempMesh.setFaceSmoothGroup(i, readInt(r));
                     }
                     break;
                 case ChunkID.TriMeshTransformMatrix:// ok local transformation matrix
@@ -505,7 +505,7 @@ namespace DemoEditor._3DS {
                     // The texture is looked up by file name in the shared manager. If no map type
                     // chunk preceded this one, nothing is assigned.
                     string mapFileName = readString(r);
-                    tempTexture = (MyTexture)Helper.textureManager.getTextureByName(mapFileName);
+                    tempTexture = Helper.textureManager.getTextureByName(mapFileName);
                     switch (lastMapType) {
                         case "texture":
                             tempMaterial.Texture0 = tempTexture;
@@ -534,7 +534,7 @@ namespace DemoEditor._3DS {
                 case ChunkID.LightNodeTag:
                 case ChunkID.LightTargetNodeTag:
                 case ChunkID.SpotlightNodeTag:
-                   lastAnimationTarget = id;
+                   lastNodeTag = id;
                    break;
                 case ChunkID.NodeID:
                     readShort(r);
@@ -544,7 +544,7 @@ namespace DemoEditor._3DS {
                 // differently for it. Two flag shorts are skipped before the hierarchy short.
                 case ChunkID.NodeHeader:
                     lastName = readString(r);
-                    switch (lastAnimationTarget) {
+                    switch (lastNodeTag) {
                         case ChunkID.ObjectNodeTag:
                             animationTarget = owner.getMeshByName(lastName);
                             break;
@@ -594,36 +594,36 @@ namespace DemoEditor._3DS {
                     }
                     break;
                 case ChunkID.FrameInformation:
-                    minFrame = readLong(r);
-                    maxFrame = readLong(r);
+                    minFrame = readInt(r);
+                    maxFrame = readInt(r);
                     break;
                 // Every track shares a header: flags, two unused 32-bit words, a key count and a
                 // padding short. Each key has a frame short and a spline-flags word. The frame is
                 // read as signed 16-bit, so frames above 32767 wrap to negative values.
                 case ChunkID.PositionTrack:
                     readShort(r);
-                    readULong(r);
-                    readULong(r);
+                    readUInt(r);
+                    readUInt(r);
                     numKeys = readUShort(r);
                     readShort(r);
                     for(i=0;i<numKeys;i++) {
-                        scrapShort = readShort(r);
-                        readULong(r);
+                        keyFrame = readShort(r);
+                        readUInt(r);
                         scrapV3 = read3DSVector3(r);
                         if (animationTarget != null) {
-                            switch (lastAnimationTarget) {
+                            switch (lastNodeTag) {
                                 case ChunkID.TargetNodeTag:
-                                    ((Camera)animationTarget).TargetAnimation.addKey(getFloatForFrame(scrapShort), scrapV3);
+                                    ((Camera)animationTarget).TargetAnimation.addKey(getFloatForFrame(keyFrame), scrapV3);
                                     break;
                                 case ChunkID.LightTargetNodeTag:
-                                    ((MyLight)animationTarget).TargetAnimation.addKey(getFloatForFrame(scrapShort), scrapV3);
+                                    ((MyLight)animationTarget).TargetAnimation.addKey(getFloatForFrame(keyFrame), scrapV3);
                                     break;
                                 default:
                                     // A single key is stored as a fixed position. Note that the
                                     // Position setter also marks it as custom, so any later
                                     // position track is then ignored.
                                     if(numKeys > 1) { // animation with just one key is stupid
-                                        animationTarget.PositionAnimation.addKey(getFloatForFrame(scrapShort), scrapV3);
+                                        animationTarget.PositionAnimation.addKey(getFloatForFrame(keyFrame), scrapV3);
                                     } else {
                                         animationTarget.Position = scrapV3;
                                     }
@@ -634,67 +634,67 @@ namespace DemoEditor._3DS {
                     break;
                 case ChunkID.RotationTrack:
                     readShort(r);
-                    readULong(r);
-                    readULong(r);
+                    readUInt(r);
+                    readUInt(r);
                     numKeys = readUShort(r);
                     readShort(r);
                     for (i = 0; i < numKeys; i++) {
-                        scrapShort = readShort(r);
-                        readULong(r);
+                        keyFrame = readShort(r);
+                        readUInt(r);
                         scrapFloat = readFloat(r);
                         scrapV3 = read3DSVector3(r);
                         if (animationTarget != null) {
                             // The float is the rotation angle and the vector is the axis, already
                             // swapped into Y-up space.
-                            animationTarget.RotationAnimation.addKey(getFloatForFrame(scrapShort), scrapV3, scrapFloat);
+                            animationTarget.RotationAnimation.addKey(getFloatForFrame(keyFrame), scrapV3, scrapFloat);
                         }
                     }
                     break;
                 case ChunkID.ScaleTrack:
                     readShort(r);
-                    readULong(r);
-                    readULong(r);
+                    readUInt(r);
+                    readUInt(r);
                     numKeys = readUShort(r);
                     readShort(r);
                     for (i = 0; i < numKeys; i++) {
-                        scrapShort = readShort(r);
-                        readULong(r);
+                        keyFrame = readShort(r);
+                        readUInt(r);
                         scrapV3 = read3DSVector3(r);
                         if (animationTarget != null) {
-                            animationTarget.ScaleAnimation.addKey(getFloatForFrame(scrapShort), scrapV3);
+                            animationTarget.ScaleAnimation.addKey(getFloatForFrame(keyFrame), scrapV3);
                         }
                     }
                     break;
                 case ChunkID.FOVTrack:
                     readShort(r);
-                    readULong(r);
-                    readULong(r);
+                    readUInt(r);
+                    readUInt(r);
                     numKeys = readUShort(r);
                     readShort(r);
                     for (i = 0; i < numKeys; i++) {
-                        scrapShort = readShort(r);
-                        readULong(r);
+                        keyFrame = readShort(r);
+                        readUInt(r);
                         scrapFloat = readFloat(r);
                         // FOV and roll keys only apply to cameras. On other nodes they are read
                         // and dropped to keep the stream aligned.
-                        if (animationTarget != null && lastAnimationTarget == ChunkID.CameraNodeTag) {
-                            ((Camera)animationTarget).FOVAnimation.addKey(getFloatForFrame(scrapShort), scrapFloat);
+                        if (animationTarget != null && lastNodeTag == ChunkID.CameraNodeTag) {
+                            ((Camera)animationTarget).FOVAnimation.addKey(getFloatForFrame(keyFrame), scrapFloat);
                         }
                     }
                     break;
                 case ChunkID.RollTrack:
                     readShort(r);
-                    readULong(r);
-                    readULong(r);
+                    readUInt(r);
+                    readUInt(r);
                     numKeys = readUShort(r);
                     readShort(r);
                     for (i = 0; i < numKeys; i++)
                     {
-                        scrapShort = readShort(r);
-                        readULong(r);
+                        keyFrame = readShort(r);
+                        readUInt(r);
                         scrapFloat = readFloat(r);
-                        if(animationTarget != null && lastAnimationTarget == ChunkID.CameraNodeTag) {
-                            ((Camera)animationTarget).RotAnimation.addKey(getFloatForFrame(scrapShort), scrapFloat);
+                        if(animationTarget != null && lastNodeTag == ChunkID.CameraNodeTag) {
+                            ((Camera)animationTarget).RotAnimation.addKey(getFloatForFrame(keyFrame), scrapFloat);
                         }
                     }
                     break;

@@ -49,7 +49,7 @@ namespace DemoEditor._3DS
             {
                 Helper.verboseLine("Errors when loading effect " + fileName + ":\r\n" + ex.ToString());
                 if (compilationErrors != null && compilationErrors!="")
-                    Helper.verboseLine("DX error:\r\n" + compilationErrors.ToString());
+                    Helper.verboseLine("DX error:\r\n" + compilationErrors);
                 else
                     Helper.verboseLine("Most probably the FX file doesn't exist");
                 ok = false;
@@ -59,7 +59,7 @@ namespace DemoEditor._3DS
             // Compiler messages count as failure even when FromStream did not throw.
             if (compilationErrors != null && compilationErrors != "")
             {
-                Helper.verboseLine("DX error:\r\n" + compilationErrors.ToString());
+                Helper.verboseLine("DX error:\r\n" + compilationErrors);
                 ok = false;
             }
             // The name is set even when loading failed.
@@ -117,7 +117,7 @@ namespace DemoEditor._3DS
                 EffectHandle e = effect.GetParameter(null, i);
                 ParameterDescription pd = effect.GetParameterDescription(e);
                 Helper.verboseLine("effect "+name+" par " + i + " " + pd.Name + " type " + pd.Type + " cols " + pd.Columns + " semantics " + pd.Semantic);
-                if (pd.Type.ToString() == "Float")
+                if (pd.Type == ParameterType.Float)
                 {
                     float[] values= effect.GetValueFloatArray(e, pd.Columns);
                     for (int k = 0; k < values.Length; k++)

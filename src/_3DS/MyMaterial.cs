@@ -161,8 +161,7 @@ namespace DemoEditor._3DS
         /// </summary>
         public MyMaterial clone()
         {
-            MyMaterial m = (MyMaterial)MemberwiseClone();
-            return m;
+            return (MyMaterial)MemberwiseClone();
         }
         /// <summary>
         /// Writes every setting to the log, one per line. Empty texture slots appear as

@@ -21,7 +21,7 @@ namespace DemoEditor._3DS
         /// <summary>
         /// Cache for getKatamariSize. Zero means not yet computed; resetCustomAnimation clears it.
         /// </summary>
-        private float tempKatamariSize = 0;
+        private float cachedKatamariSize = 0;
         private float radius;
         private Matrix localKatamariRotation = Matrix.Identity;
         private Vector3 lastPosition;
@@ -99,11 +99,11 @@ namespace DemoEditor._3DS
         {
             // Indices are shorts and go unchanged into a 16-bit index buffer, so only vertices
             // 0..32767 can be referenced.
-            Face add = new Face();
-            add.v0 = v0;
-            add.v1 = v1;
-            add.v2 = v2;
-            faces.Add(add);
+            Face face = new Face();
+            face.v0 = v0;
+            face.v1 = v1;
+            face.v2 = v2;
+            faces.Add(face);
         }
         /// <summary>
         /// adds a vert to the mesh. has to be done before calling commitToDX
@@ -111,9 +111,9 @@ namespace DemoEditor._3DS
         /// <param name="pos">Position Vector3</param>
         public void addVert(Vector3 pos)
         {
-            Vert add = new Vert();
-            add.pos = new Vector3(pos.X, pos.Y, pos.Z);
-            verts.Add(add);
+            Vert vert = new Vert();
+            vert.pos = new Vector3(pos.X, pos.Y, pos.Z);
+            verts.Add(vert);
         }
         /// <summary>
         /// gets number of faces in mesh
@@ -476,7 +476,7 @@ namespace DemoEditor._3DS
         {
             base.resetCustomAnimation();
 
-            tempKatamariSize = 0;
+            cachedKatamariSize = 0;
         }
 
         /// <summary>
@@ -486,7 +486,7 @@ namespace DemoEditor._3DS
         public float getKatamariSize()
         {
             // When the computed size is 0 it is never cached and is recomputed on every call.
-            if (tempKatamariSize > 0) return tempKatamariSize;
+            if (cachedKatamariSize > 0) return cachedKatamariSize;
 
             float volume;
             // Cube root of the summed cubed radii of this mesh and its direct children; for
@@ -497,8 +497,8 @@ namespace DemoEditor._3DS
             {
                 volume += m.Radius * m.Radius * m.Radius;
             }
-            tempKatamariSize = (float)Math.Pow((double)volume, 0.3333);
-            return tempKatamariSize;
+            cachedKatamariSize = (float)Math.Pow((double)volume, 0.3333);
+            return cachedKatamariSize;
         }
 
         /// <summary>

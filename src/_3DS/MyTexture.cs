@@ -13,7 +13,7 @@ namespace DemoEditor._3DS {
         private bool isRTS;
         private int width;
         private int height;
-        private int noReferences = 0;
+        private int referenceCount = 0;
         private bool isFloatingPoint;
 
         // own viewport (for RTT)
@@ -84,26 +84,26 @@ namespace DemoEditor._3DS {
         }
 
         public int incRefCount() {
-            this.noReferences++;
-            return this.noReferences;
+            this.referenceCount++;
+            return this.referenceCount;
         }
 
         public int decRefCount() {
-            this.noReferences--;
+            this.referenceCount--;
             // The count never drops below zero, so extra releases do not prevent the texture from
             // becoming disposable.
-            if (this.noReferences < 0) {
-                this.noReferences = 0;
+            if (this.referenceCount < 0) {
+                this.referenceCount = 0;
             }
-            return this.noReferences;
+            return this.referenceCount;
         }
 
         public bool isDisposable() {
-            return this.noReferences == 0;
+            return this.referenceCount == 0;
         }
 
         public int getRefCount() {
-            return this.noReferences;
+            return this.referenceCount;
         }
 
         public void init() {
@@ -113,14 +113,14 @@ namespace DemoEditor._3DS {
                 // The helper and the texture use the same size and format so that rendered output
                 // can be used as this texture.
                 if (isFloatingPoint) {
-                    // D3DFMT_A32B32G32R32F = 115
+                    // D3DFMT_G32R32F = 115
                     // DepthFormat: 80 == D16
-                    rts = new RenderToSurface(Helper.textureManager.Device, width, height, (Microsoft.DirectX.Direct3D.Format)115, true, (DepthFormat)80);
-                    texture = new Texture(Helper.textureManager.Device, width, height, 1, Usage.RenderTarget, (Microsoft.DirectX.Direct3D.Format)115, Pool.Default);
+                    rts = new RenderToSurface(Helper.textureManager.Device, width, height, Microsoft.DirectX.Direct3D.Format.G32R32F, true, DepthFormat.D16);
+                    texture = new Texture(Helper.textureManager.Device, width, height, 1, Usage.RenderTarget, Microsoft.DirectX.Direct3D.Format.G32R32F, Pool.Default);
                 } else {
                     // D3DFMT_A8R8G8B8 = 21
                     // DepthFormat: 80 == D16
-                    rts = new RenderToSurface(Helper.textureManager.Device, width, height, Microsoft.DirectX.Direct3D.Format.A8R8G8B8, true, (DepthFormat)80);
+                    rts = new RenderToSurface(Helper.textureManager.Device, width, height, Microsoft.DirectX.Direct3D.Format.A8R8G8B8, true, DepthFormat.D16);
                     texture = new Texture(Helper.textureManager.Device, width, height, 1, Usage.RenderTarget, Microsoft.DirectX.Direct3D.Format.A8R8G8B8, Pool.Default);
                 }
                 if (rts == null) {

@@ -14,12 +14,12 @@ namespace DemoEditor._3DS
         List<float> y = new List<float>();
         List<float> z = new List<float>();
 
-        public void addKey(float frame, Vector3 pos)
+        public void addKey(float frame, Vector3 scale)
         {
             frames.Add(frame);
-            x.Add(pos.X);
-            y.Add(pos.Y);
-            z.Add(pos.Z);
+            x.Add(scale.X);
+            y.Add(scale.Y);
+            z.Add(scale.Z);
         }
 
         /// <summary>
