@@ -61,8 +61,7 @@ namespace DemoEditor.Tests
                     highest = last;
             }
             // Enter while playing and recording adds a tick at the position
-            object[] key = { new Message(), Keys.Enter };
-            typeof(Form1).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Rig.Editor, key);
+            Call("ProcessCmdKey", new Message(), Keys.Enter);
             Tool("Pause").PerformClick();
             record.Checked = false;
             synced.Checked = false;

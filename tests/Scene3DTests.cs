@@ -11,7 +11,7 @@ namespace DemoEditor.Tests
 {
     public class Scene3DTests
     {
-        const string File3 = "scene.3ds";
+        const string SceneFile = "scene.3ds";
 
         // Materials Red and Blue; meshes Body (Red), Arm (Blue, Body's child), Ball (Blue), each a
         // triangle of unit vertices; a spot light; a camera. Keys over frames 0..100: Body moves
@@ -47,7 +47,7 @@ namespace DemoEditor.Tests
                 .Track(ChunkID.RotationTrack, 2).Key(0, 0f, 0f, 0f, 1f).Key(100, (float)(Math.PI / 2), 0f, 0f, 1f).End().End();
             f.Begin(ChunkID.CameraNodeTag).Chunk(ChunkID.NodeHeader, "Cam", (short)0, (short)0, (short)-1)
                 .Track(ChunkID.FOVTrack, 2).Key(0, 60f).Key(100, 90f).End().End();
-            f.End().End().Save(File3);
+            f.End().End().Save(SceneFile);
         }
 
         // the file loaded by a part (0..1 s) that also holds the given functions
@@ -55,17 +55,17 @@ namespace DemoEditor.Tests
         {
             Write3DS();
             TrackBar tb = Rig.Fresh();
-            List<Function> all = new List<Function> { Rig.Set(Rig.Fn("Scene3D.load3DS"), 1, File3) };
+            List<Function> all = new List<Function> { Rig.Set(Rig.Fn("Scene3D.load3DS"), 1, SceneFile) };
             all.AddRange(fns);
             Rig.AddPart(tb, "p", 0, 1, 0, all.ToArray());
             tb.loadScenes();
-            return (Scene3D)tb.getSceneByName(File3);
+            return (Scene3D)tb.getSceneByName(SceneFile);
         }
 
         // a Scene3D function on the loaded scene
         internal static Function F(string fn, params object[] slots)
         {
-            return Rig.Set(Rig.Set(Rig.Fn("Scene3D." + fn), 0, File3), slots);
+            return Rig.Set(Rig.Set(Rig.Fn("Scene3D." + fn), 0, SceneFile), slots);
         }
 
         static void Render(double time)

@@ -34,7 +34,7 @@ namespace FMOD
                 else if (id == "data")
                 {
                     dataPos = p + 8;
-                    dataLen = (int)Math.Min((long)size, length - dataPos);
+                    dataLen = Math.Min(size, length - dataPos);
                     break;
                 }
                 p += 8 + size + (size & 1);

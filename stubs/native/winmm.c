@@ -18,7 +18,7 @@
 #define MMSYSERR_BADDEVICEID 2
 #define MMSYSERR_ALLOCATED 4
 #define MMSYSERR_INVALHANDLE 5
-#define HANDLE 0x4D49
+#define DEVICE_HANDLE 0x4D49
 
 typedef void (*MidiInProc)(void *h, unsigned int msg, void *instance, uintptr_t param1, uintptr_t param2);
 
@@ -36,7 +36,7 @@ static const char *source(void)
 
 static void send(unsigned int msg, uintptr_t p1, uintptr_t p2)
 {
-    if (callback) callback((void *)(uintptr_t)HANDLE, msg, instance, p1, p2);
+    if (callback) callback((void *)(uintptr_t)DEVICE_HANDLE, msg, instance, p1, p2);
 }
 
 /* Runs the callback for one MIM_DATA message (param1, param2). */
@@ -124,14 +124,14 @@ unsigned int midiInOpen(void **phMidiIn, uintptr_t deviceId, MidiInProc dwCallba
     isOpen = 1;
     callback = (flags & CALLBACK_TYPEMASK) == CALLBACK_FUNCTION ? dwCallback : NULL;
     instance = dwInstance;
-    if (phMidiIn) *phMidiIn = (void *)(uintptr_t)HANDLE;
+    if (phMidiIn) *phMidiIn = (void *)(uintptr_t)DEVICE_HANDLE;
     send(MIM_OPEN, 0, 0);
     return 0;
 }
 
 unsigned int midiInStart(unsigned int h)
 {
-    if (!isOpen || h != HANDLE) return MMSYSERR_INVALHANDLE;
+    if (!isOpen || h != DEVICE_HANDLE) return MMSYSERR_INVALHANDLE;
     if (running) return 0;
     stopping = 0;
     running = 1;
@@ -141,7 +141,7 @@ unsigned int midiInStart(unsigned int h)
 
 unsigned int midiInStop(unsigned int h)
 {
-    if (!isOpen || h != HANDLE) return MMSYSERR_INVALHANDLE;
+    if (!isOpen || h != DEVICE_HANDLE) return MMSYSERR_INVALHANDLE;
     stopThread();
     return 0;
 }
@@ -153,7 +153,7 @@ unsigned int midiInReset(unsigned int h)
 
 unsigned int midiInClose(unsigned int h)
 {
-    if (!isOpen || h != HANDLE) return MMSYSERR_INVALHANDLE;
+    if (!isOpen || h != DEVICE_HANDLE) return MMSYSERR_INVALHANDLE;
     stopThread();
     send(MIM_CLOSE, 0, 0);
     isOpen = 0;
