@@ -106,7 +106,7 @@ namespace DemoEditor
             uint curpos = 0;
             channel.getPosition(ref curpos, FMOD.TIMEUNIT.MS);
 
-            double curtime = (double)curpos / (double)1000;
+            double curtime = (double)curpos / 1000;
 
             if (Math.Abs(time - curtime) >= Configuration.epsilonSound)
             {
@@ -314,7 +314,7 @@ namespace DemoEditor
         /// </summary>
         public float getNormLevel(float val)
         {
-            float ret = (float)Math.Log10((double)val);
+            float ret = (float)Math.Log10(val);
             if (float.IsNaN(ret) || float.IsNegativeInfinity(ret)) ret = -8.5f;
             ret = (ret / 8.5f) + 1;
             return ret;

@@ -497,7 +497,7 @@ namespace DemoEditor._3DS
             {
                 volume += m.Radius * m.Radius * m.Radius;
             }
-            cachedKatamariSize = (float)Math.Pow((double)volume, 0.3333);
+            cachedKatamariSize = (float)Math.Pow(volume, 0.3333);
             return cachedKatamariSize;
         }
 
